@@ -1,0 +1,10 @@
+using BriraTor.ReportLib;
+
+namespace BriraTor.ReportGui
+{
+    public class ScheduledLanguage
+    {
+        public string LanguageGuiDesc { get; set; }
+        public string Language { get; set; }
+    }
+}

@@ -1,0 +1,5 @@
+using Microsoft.Office.Interop.Excel;
+
+namespace BriraTor.ReportLib.ReportObjectLibExcel
+{
+}

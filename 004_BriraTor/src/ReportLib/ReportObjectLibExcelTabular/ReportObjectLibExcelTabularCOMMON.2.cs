@@ -1,0 +1,7 @@
+using BriraTor.ClientLib;
+using Microsoft.Office.Interop.Excel;
+
+
+namespace BriraTor.ReportLib.ReportObjectLibExcelTabular
+{
+}

@@ -1,0 +1,10 @@
+using System.Data.SqlClient;
+
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+
+
+namespace BriraTor.ReportLib.ReportObjectLibOpenXml
+{
+}

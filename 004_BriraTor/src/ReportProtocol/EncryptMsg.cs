@@ -1,0 +1,11 @@
+using BriraTor.InformantAPI;
+
+namespace BriraTor.ReportProtocol {
+    /// <summary>
+    /// Has no fields of its own; everything it holds is read by SrvMsg.
+    /// </summary>
+    public class EncryptMsg : SrvMsg {
+            public EncryptMsg(InformantMsg apiMsg) : base(apiMsg) {
+        }
+    }
+}
