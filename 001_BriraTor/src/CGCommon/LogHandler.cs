@@ -91,7 +91,7 @@ namespace BriraTor.CGCommon
                 return;
             }
             Type type = obj.GetType();
-            Log(type.Name, method, text, logLvl, args);
+            Log(obj as string ?? type.Name, method, text, logLvl, args);
         }
     
         public static void Log(string module, string method, string text, LogLevel logLvl, List<object> args)

@@ -268,7 +268,7 @@ namespace BriraTor.InformantAPI
         {
             // CurrentMsg is null only before the constructor's first Reset, when MessagePart is
             // still Hdr, so the check on MessagePart comes first.
-            if (MessagePart != MsgPart.Hdr && CurrentMsg.MessageType == "requestMsg" && IncompleteRequest != null)
+            if (MessagePart != MsgPart.Hdr && CurrentMsg.MessageType == "request" && IncompleteRequest != null)
             {
                 while (Peek() != '{' && !NeedMoreData)
                 {

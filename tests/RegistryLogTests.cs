@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BriraTor.CGCommon;
+using BriraTor.Registry;
+using Xunit;
+
+namespace BriraTor.Tests
+{
+    public class RegistryLogTests
+    {
+        static void SetConnection(string name, int port, params string[] addresses)
+        {
+            var conn = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\BriraTor\Connections\" + name);
+            foreach (var address in addresses)
+                conn.CreateSubKey(address).SetValue("Port", port);
+            conn.Close();
+        }
+
+        [Fact]
+        public void ConnectionsAndLatestUserComeFromTheRegistry()
+        {
+            TestSetup.Init();
+            // Mono's registry keeps key names in lower case.
+            SetConnection("regtesta", 4711, "127.0.0.1", "127.0.0.2");
+            SetConnection("regtestb", 4712, "127.0.0.3");
+            var root = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\BriraTor\Connections");
+            var oldDefault = root.GetValue("DefaultConnection");
+            root.SetValue("DefaultConnection", "regtestb");
+
+            var connections = new Connections();
+            Assert.Equal("regtestb", connections.DefaultConnection.Name);
+            var points = connections.AllConnections.First(c => c.Name == "regtesta").ConnectionPoints;
+            Assert.Equal(new[] { "127.0.0.1", "127.0.0.2" }, points.Select(p => p.Adress).OrderBy(a => a));
+            Assert.All(points, p => Assert.Equal(4711, p.Port));
+            Assert.NotNull(points.Next());
+            Assert.NotNull(points.Next());
+            Assert.Throws<ArgumentOutOfRangeException>(() => points.Next());
+
+            if (oldDefault != null) root.SetValue("DefaultConnection", oldDefault);
+            root.DeleteSubKeyTree("regtesta");
+            root.DeleteSubKeyTree("regtestb");
+
+            CGRegistry.SetLatestUserId("regtestapp", "anna");
+            Assert.Equal("anna", CGRegistry.GetLatestUserId("regtestapp"));
+            Assert.Equal("", CGRegistry.GetLatestUserId("RegTestNoApp"));
+        }
+
+        [Fact]
+        public void LogWritesTheConfiguredFolderAndKeepsTheFileCount()
+        {
+            var folder = TestSetup.LogFolder;
+            Assert.Equal(folder, CGRegistry.LogSettings.LogFilePath);
+            var assembly = new AssemblyInfo(typeof(RegistryLogTests).Assembly);
+            var owner = new CGMsgHandler();
+            new StartupLog(owner, assembly, 0);
+            new Log(owner, assembly, 0);
+            LogHandler.LogError("ModuleAsText", "Method", "first entry");
+            LogHandler.SetUserName("logtester");
+            for (int i = 0; i < 60; i++)
+                LogHandler.LogDebug(this, "Fill", new string('x', 40) + i);
+            LogHandler.StopAll();
+            Thread.Sleep(1500);
+
+            var logs = Directory.GetFiles(folder, "*logtester*.log");
+            Assert.Equal(2, logs.Length);
+            var all = string.Join("", logs.Select(File.ReadAllText));
+            Assert.Contains("<Module>: RegistryLogTests", all);
+            Assert.Contains("x59", all);
+            var startup = Directory.GetFiles(folder, "*.log").Except(logs).Single();
+            Assert.Contains("<Module>: ModuleAsText", File.ReadAllText(startup));
+        }
+    }
+}
