@@ -3,11 +3,11 @@ namespace BriraTor.ReportLib
     /// <summary>
     /// One comma-separated item of an AbsoluteTimePeriod.
     /// </summary>
-    abstract class TimePeriodNode
+    public abstract class TimePeriodNode
     {
     }
 
-    class SingleTimePeriodNode : TimePeriodNode
+    public class SingleTimePeriodNode : TimePeriodNode
     {
         public TimeSpecification TimeSpec { get; set; }
         public SingleTimePeriodNode(TimeSpecification spec) 
@@ -20,7 +20,7 @@ namespace BriraTor.ReportLib
     /// An inclusive range. The parser ensures both ends have the same specification type and From
     /// is strictly earlier.
     /// </summary>
-    class DualTimePeriodNode : TimePeriodNode
+    public class DualTimePeriodNode : TimePeriodNode
     {
         public TimeSpecification TimeSpecFrom { get; set; }
 

@@ -6,7 +6,7 @@ namespace BriraTor.ReportLib
     /// IsLessThan expects the same subclass; any other type becomes null and throws
     /// NullReferenceException.
     /// </summary>
-    abstract class TimeSpecification
+    public abstract class TimeSpecification
     {
         public abstract bool IsLessThan(TimeSpecification ts);
     }

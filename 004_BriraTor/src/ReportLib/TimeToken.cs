@@ -3,7 +3,7 @@ namespace BriraTor.ReportLib
     /// <summary>
     /// An immutable kind/value pair. Values concatenated in order rebuild the period text.
     /// </summary>
-    class TimeToken
+    public class TimeToken
     {
         string value;
         TimeTokenKind kind;

@@ -3,7 +3,7 @@ namespace BriraTor.ReportLib
     /// <summary>
     /// Unknown is 0, so an uninitialised token kind reads as Unknown.
     /// </summary>
-    internal enum TimeTokenKind
+    public enum TimeTokenKind
     {
         Unknown = 0,            // unknown
         TimeUnit = 1,           // Second, Minute, Hour

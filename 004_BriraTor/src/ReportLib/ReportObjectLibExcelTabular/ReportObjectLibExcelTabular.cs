@@ -1,4 +1,3 @@
-using Microsoft.Office.Interop.Excel;
 
 namespace BriraTor.ReportLib.ReportObjectLibExcelTabular
 {

@@ -1,5 +1,0 @@
-using Microsoft.Office.Interop.Excel;
-
-namespace BriraTor.ReportLib.ReportObjectLibExcel
-{
-}

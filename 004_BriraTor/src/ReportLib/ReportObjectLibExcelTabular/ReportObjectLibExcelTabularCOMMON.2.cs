@@ -1,7 +1,0 @@
-using BriraTor.ClientLib;
-using Microsoft.Office.Interop.Excel;
-
-
-namespace BriraTor.ReportLib.ReportObjectLibExcelTabular
-{
-}
