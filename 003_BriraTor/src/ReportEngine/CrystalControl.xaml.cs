@@ -34,7 +34,7 @@ namespace BriraTor.ReportEngine
             this.ReportParameters.Comment = "";
             this.ReportExportFile = "";
             this.ReportExportDir = "";
-            this.ReportFormat = ReportExportFormat.RPT;
+            this.ReportFormat = ReportExportFormat.rpt;
             this.NumericFormatting = true;
             this.Grouping = new StringBuilder();
             this.GroupingTerms = new StringBuilder();
@@ -299,7 +299,7 @@ namespace BriraTor.ReportEngine
             string totalingFormula;
             CrystalDecisions.Shared.Alignment totalingAlignment;
            
-            if (bComplete && report.Layout.LayoutType == LayoutType.TailoredReport)
+            if (bComplete && report.Layout.LayoutType == LayoutType.columns)
             {
                 // fc caps the columns at the layout's MaxFormulas. The layout only provides
                 // numbered Heading/Data/Sum/Total fields up to that count, and formulas past it
@@ -487,35 +487,35 @@ namespace BriraTor.ReportEngine
                 {
                     // Each media picture is shown only when the report includes that media and
                     // direction combination, otherwise it is suppressed.
-                    ReportMedia media = report.Media.Find(m => m.Media == Media.Person && m.Direction == Direction.Both);
+                    ReportMedia media = report.Media.Find(m => m.Media == Media.call && m.Direction == Direction.campaign);
                     ro.ObjectFormat.EnableSuppress = media == null;
                 }
 
                 ro = this.CrystalDocument.ReportDefinition.ReportObjects["Picture2"];
                 if (ro != null && ro is PictureObject)
                 {
-                    ReportMedia media = report.Media.Find(m => m.Media == Media.Position && m.Direction == Direction.Both);
+                    ReportMedia media = report.Media.Find(m => m.Media == Media.chat && m.Direction == Direction.incoming);
                     ro.ObjectFormat.EnableSuppress = media == null;
                 }
 
                 ro = this.CrystalDocument.ReportDefinition.ReportObjects["Picture3"];
                 if (ro != null && ro is PictureObject)
                 {
-                    ReportMedia media = report.Media.Find(m => m.Media == Media.Person && m.Direction == Direction.In);
+                    ReportMedia media = report.Media.Find(m => m.Media == Media.call && m.Direction == Direction.incoming);
                     ro.ObjectFormat.EnableSuppress = media == null;
                 }
 
                 ro = this.CrystalDocument.ReportDefinition.ReportObjects["Picture4"];
                 if (ro != null && ro is PictureObject)
                 {
-                    ReportMedia media = report.Media.Find(m => m.Media == Media.Person && m.Direction == Direction.Out);
+                    ReportMedia media = report.Media.Find(m => m.Media == Media.call && m.Direction == Direction.outgoing);
                     ro.ObjectFormat.EnableSuppress = media == null;
                 }
 
                 ro = this.CrystalDocument.ReportDefinition.ReportObjects["Picture5"];
                 if (ro != null && ro is PictureObject)
                 {
-                    ReportMedia media = report.Media.Find(m => m.Media == Media.Errand && m.Direction == Direction.Both);
+                    ReportMedia media = report.Media.Find(m => m.Media == Media.email && m.Direction == Direction.incoming);
                     ro.ObjectFormat.EnableSuppress = media == null;
                 }
             }
@@ -644,7 +644,7 @@ namespace BriraTor.ReportEngine
                             FilterIntervalTerm ft = filterTerm as FilterIntervalTerm;
                             // Interval terms are only shown for numeric types. Other interval
                             // terms add nothing to the summary.
-                            if (ft.Term.TermDatatype == TermDataType.Int || ft.Term.TermDatatype == TermDataType.Float)
+                            if (ft.Term.TermDatatype == TermDataType.IntegerTerm || ft.Term.TermDatatype == TermDataType.RealTerm)
                             {
                                 firstValue = false;
                                 filterString.Append("[");
@@ -796,7 +796,7 @@ namespace BriraTor.ReportEngine
                                     // Only string terms are quoted in the "in [...]" list, so
                                     // numeric and boolean values must already be valid formula
                                     // literals.
-                                    bool addQuote = ft.Term.TermDatatype == TermDataType.String;
+                                    bool addQuote = ft.Term.TermDatatype == TermDataType.StringTerm;
                                     if (addQuote)
                                     {
                                         filterTermString.Append("\"");
@@ -814,7 +814,7 @@ namespace BriraTor.ReportEngine
                         else
                         {
                             FilterIntervalTerm ft = filterTerm as FilterIntervalTerm;
-                            if (ft.Term.TermDatatype == TermDataType.Int || ft.Term.TermDatatype == TermDataType.Float)
+                            if (ft.Term.TermDatatype == TermDataType.IntegerTerm || ft.Term.TermDatatype == TermDataType.RealTerm)
                             {
                                 firstTermValue = false;
                                 // Interval terms add their own " AND " here, and the joining code
@@ -1037,15 +1037,15 @@ namespace BriraTor.ReportEngine
                                     // column.
                                     if (term.TimeUnitRestriction == null || term.TimeUnitRestriction == TimeUnit)
                                     {
-                                        if (term.TermDatatype == TermDataType.Bool)
+                                        if (term.TermDatatype == TermDataType.BooleanTerm)
                                         {
                                             fieldType = typeof(bool);
                                         }
-                                        else if (term.TermDatatype == TermDataType.Int)
+                                        else if (term.TermDatatype == TermDataType.IntegerTerm)
                                         {
                                             fieldType = typeof(int);
                                         }
-                                        else if (term.TermDatatype == TermDataType.Float)
+                                        else if (term.TermDatatype == TermDataType.RealTerm)
                                         {
                                             fieldType = typeof(double);
                                         }
@@ -1173,20 +1173,20 @@ namespace BriraTor.ReportEngine
                     CrystalDecisions.Shared.DiskFileDestinationOptions diskFileDestinationOptions = CrystalDecisions.Shared.ExportOptions.CreateDiskFileDestinationOptions();
                     ExportFormatType exportFormat;
 	                switch (ReportFormat) {
-		                case ReportExportFormat.WORD: 
+		                case ReportExportFormat.doc: 
                             exportFormat = ExportFormatType.WordForWindows;
                             break;
-		                case ReportExportFormat.HTML: 
+		                case ReportExportFormat.htm: 
                             exportFormat = ExportFormatType.HTML40;
                             HTMLFormatOptions options = new HTMLFormatOptions();
                             options.HTMLBaseFolderName = this.ReportExportDir;
                             options.HTMLFileName = this.ReportExportFile;
                             exportOptions.ExportFormatOptions = options;
                             break;
-		                case ReportExportFormat.PDF:
+		                case ReportExportFormat.pdf:
                             exportFormat = ExportFormatType.PortableDocFormat;
                             break;
-                        case ReportExportFormat.EXCELDATA:
+                        case ReportExportFormat.rec:
                             exportFormat = ExportFormatType.ExcelRecord;
                             // Spreadsheet and data exports turn off wide text columns and numeric
                             // formatting before InitializeDocument, so values are exported as
@@ -1198,16 +1198,16 @@ namespace BriraTor.ReportEngine
                                 this.NumericFormatting = false;
                             }
                             break;
-		                case ReportExportFormat.RTF:
+		                case ReportExportFormat.rtf:
                             exportFormat = ExportFormatType.RichText;
                             break;
-                        case ReportExportFormat.TABTEXT:
+                        case ReportExportFormat.tab:
                             exportFormat = ExportFormatType.TabSeperatedText;
                             break;
-		                case ReportExportFormat.TEXT:
+		                case ReportExportFormat.txt:
                             exportFormat = ExportFormatType.Text;
                             break;
-		                case ReportExportFormat.EXCEL:
+		                case ReportExportFormat.xls:
                             exportFormat = ExportFormatType.Excel;
                             if (this.Report is TailoredReport)
                             {
@@ -1215,7 +1215,7 @@ namespace BriraTor.ReportEngine
                                 this.NumericFormatting = false;
                             }
                             break;
-                        case ReportExportFormat.EXCELEDITABLE:
+                        case ReportExportFormat.xlsx:
                             exportFormat = ExportFormatType.ExcelWorkbook;
                             if (this.Report is TailoredReport)
                             {
@@ -1223,7 +1223,7 @@ namespace BriraTor.ReportEngine
                                 this.NumericFormatting = false;
                             }
                             break;
-                        case ReportExportFormat.XML:
+                        case ReportExportFormat.xml:
                             exportFormat = ExportFormatType.Xml;
                             if (this.Report is TailoredReport)
                             {
@@ -1322,7 +1322,7 @@ namespace BriraTor.ReportEngine
             // Total1). This overwrites that formula in the loaded document.
             switch (formulaType)
             {
-                case FormulaType.Totaling:
+                case FormulaType.Summary:
                     headingFieldName = "Total1";
                     break;
                 case FormulaType.Grouping:

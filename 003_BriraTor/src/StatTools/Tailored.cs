@@ -9,6 +9,7 @@ using CrystalDecisions.Shared;
 
 using BriraTor.ReportLib;
 using BriraTor.CGCommon;
+using BriraTor.ReportEngine;
 
 namespace BriraTor.StatTools
 {
@@ -124,7 +125,7 @@ namespace BriraTor.StatTools
       Report.InfoText = "";
       // This is null when the cache has no A4 layout with sub-type "A4L".
       Report.Layout = DbPort.DbCache.AllTailoredLayouts.Find(l =>
-        l.LayoutType == LayoutType.A4 && l.LayoutSubType == "A4L");
+        l.LayoutType == LayoutType.columns && l.LayoutSubType == "A4L");
       Report.Published = false;
       Report.WideColumns = false;
       bool groupingNeeded = false;
@@ -383,7 +384,7 @@ namespace BriraTor.StatTools
         if((rows < ValueList.Count) && (ValueList[rows] != "")) {
           // Integer and BigInteger columns are skipped, which is reported only through
           // NumericTermIgnored.
-          if((term.TermDatatype == TermDataType.Integer) || (term.TermDatatype == TermDataType.BigInteger)) {
+          if(term.TermDatatype == TermDataType.IntegerTerm) {
             NumericTermIgnored = true;
           }
           else {
