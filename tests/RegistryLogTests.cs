@@ -22,10 +22,10 @@ namespace BriraTor.Tests
         public void ConnectionsAndLatestUserComeFromTheRegistry()
         {
             TestSetup.Init();
-            // Mono's registry keeps key names in lower case.
+            // Mono's registry keeps key names in lower case, and caches a key by the path as written: write it as CGRegistry reads it.
             SetConnection("regtesta", 4711, "127.0.0.1", "127.0.0.2");
             SetConnection("regtestb", 4712, "127.0.0.3");
-            var root = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\BriraTor\Connections");
+            var root = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\BriraTor\Connections\");
             var oldDefault = root.GetValue("DefaultConnection");
             root.SetValue("DefaultConnection", "regtestb");
 

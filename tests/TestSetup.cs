@@ -1,5 +1,8 @@
 using System.IO;
 
+// CGRegistry, ReportUser, DbPort's cache and the log writers are process-wide: tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BriraTor.Tests
 {
     /// <summary>Writes the registry settings that CGRegistry reads once per process, before its first use.</summary>

@@ -96,7 +96,7 @@ namespace BriraTor.ReportGui
 		{
 			if (Filter == null) return ("/Images/transparent_pixel.gif");
 			// Throws if Filter is set but is not a NamedFilter.
-			if ((Filter as ReportLib.NamedFilter).FilterType == ReportLib.NamedFilterType.Global) return ("/Images/106.png");
+			if ((Filter as ReportLib.NamedFilter).FilterType == ReportLib.NamedFilterType.@global) return ("/Images/106.png");
 			return ("/Images/372.png");
 		}
 		

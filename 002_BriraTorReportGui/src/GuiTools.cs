@@ -220,7 +220,7 @@ namespace BriraTor.ReportGui
         {
             StringBuilder sb = new StringBuilder();
             string ft = ReportLanguage.FILTER_PERSONAL_TEXT;
-            if (filter.FilterType != NamedFilterType.Personal)
+            if (filter.FilterType != NamedFilterType.personal)
                 ft = ReportLanguage.FILTER_GLOBAL_TEXT;
 
             sb.Append(filter.GuiName + " (" + ft + ")" + newline);
@@ -469,11 +469,11 @@ namespace BriraTor.ReportGui
                 return ReportLanguage.MEDIA_DIRECTION_CHAT_INC;
             if (media == Media.email)
                 return ReportLanguage.MEDIA_DIRECTION_EMAIL_INC;
-            else if (media == Media.call && dir == Direction.dir_input)
+            else if (media == Media.call && dir == Direction.incoming)
                 return ReportLanguage.MEDIA_DIRECTION_CALL_INC;
-            else if (media == Media.call && dir == Direction.dir_output)
+            else if (media == Media.call && dir == Direction.outgoing)
                 return ReportLanguage.MEDIA_DIRECTION_CALL_OUT;
-            else if (media == Media.call && dir == Direction.dir_campaign)
+            else if (media == Media.call && dir == Direction.campaign)
                 return ReportLanguage.MEDIA_DIRECTION_CALL_CAMP;
 
             LogHandler.LogError("GuiTools", "TranslateMediaDirection",

@@ -56,7 +56,7 @@ namespace BriraTor.ReportGui
              // of reusing a cached decode.
              image.CacheOption = BitmapCacheOption.OnLoad;
              image.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-             image.UriSource = new Uri("pack://application:,,/Images/" + fileName);
+             image.UriSource = new Uri("pack://application:,,,/Images/" + fileName);
              image.EndInit();
              return image;
         }

@@ -8,7 +8,7 @@ using BriraTor.CGCommon;
 using BriraTor.Registry;
 using BriraTor.ReportEngine;
 using BriraTor.ReportLib;
-using BriraTor.ReportLib.DbPort;
+using static BriraTor.ReportLib.DbPort;
 
 /// <summary>
 /// Runs one scheduled job from the command-line arguments: sign in, load the job, build the report,
@@ -82,7 +82,7 @@ public static class JobExecution
                 string emailTo, emailBodyText;
                 if (job.ExportParameters is FileExportParameters)
                 {
-                    exportType = ReportExportType.File;
+                    exportType = ReportExportType.file;
                     FileExportParameters fileExportParameters = job.ExportParameters as FileExportParameters;
                     if (!string.IsNullOrWhiteSpace(fileExportParameters.FileName)) fileName = fileExportParameters.FileName;
                     emailTo = "";
@@ -97,7 +97,7 @@ public static class JobExecution
                     {
                         throw new ReportEngineException("JobExecution", "RunJob", 24013);
                     }
-                    exportType = ReportExportType.Email;
+                    exportType = ReportExportType.email;
                     EmailExportParameters emailExportParameters = job.ExportParameters as EmailExportParameters;
                     emailTo = emailExportParameters.EmailToList;
                     emailBodyText = emailExportParameters.EmailBodyText;
@@ -111,7 +111,7 @@ public static class JobExecution
                 
                 //Generate the report               
                 string fullFileName;
-                if (job.Report.GetLayoutType() == LayoutType.Crystal)
+                if (job.Report.GetLayoutType() == LayoutType.columns)
                 {
                     //Generate the CR report
                     reportCrystalWindow = new CrystalWindow();
@@ -168,11 +168,11 @@ public static class JobExecution
                 }
                 
                 // A file export ends here and the file stays in the folder.
-                if (exportType == ReportExportType.File)
+                if (exportType == ReportExportType.file)
                 {
-                    if (job.Report.GetLayoutType() == LayoutType.Excel)
+                    if (job.Report.GetLayoutType() == LayoutType.graph)
                     {
-                        LogHandler.Log("JobExecution", "RunJob", "Job execution finished. Shutting down", LogLevel.Information, new List<object>() { "" });
+                        LogHandler.Log("JobExecution", "RunJob", "Job execution finished. Shutting down", LogLevel.Debug, new List<object>() { "" });
                         Application.Current.Shutdown();
                     }
                 }
@@ -266,9 +266,9 @@ public static class JobExecution
                     // The file is removed only after a successful send; any failure above leaves
                     // it in the folder.
                     File.Delete(fullFileName);
-                    if (job.Report.GetLayoutType() == LayoutType.Excel)
+                    if (job.Report.GetLayoutType() == LayoutType.graph)
                     {
-                        LogHandler.Log("JobExecution", "RunJob", "Job execution finished. Shutting down", LogLevel.Information, new List<object>() { "" });
+                        LogHandler.Log("JobExecution", "RunJob", "Job execution finished. Shutting down", LogLevel.Debug, new List<object>() { "" });
                         Application.Current.Shutdown();
                     }                    
                 }
@@ -293,7 +293,7 @@ public static class JobExecution
             {
                 try
                 {
-                    LogHandler.Log("JobExecution", "RunJob", "Job execution finished. Shutting down", LogLevel.Information, new List<object>() { "" });
+                    LogHandler.Log("JobExecution", "RunJob", "Job execution finished. Shutting down", LogLevel.Debug, new List<object>() { "" });
                     reportCrystalWindow.Close();
                 }
                 catch

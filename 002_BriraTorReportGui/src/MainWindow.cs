@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using BriraTor.ReportLib;
-using BriraTor.ReportLib.DbPort;
+using static BriraTor.ReportLib.DbPort;
 using BriraTor.ReportEngine;
 using BriraTor.CGCommon;
 using BriraTor.ReportGui.GuiControls;
@@ -16,7 +16,7 @@ using ActiproSoftware.Windows.Controls;
 using ActiproSoftware.Windows.Controls.Docking;
 using System.Windows.Input;
 
-using MessageBox = BriraTor.CGCommon.MessageBox;
+using MessageBox = BriraTor.ReportGui.MessageBox;
 
 
 namespace BriraTor.ReportGui
@@ -54,9 +54,9 @@ namespace BriraTor.ReportGui
         {
             LogHandler.LogDebug(this, "MainWindow", "Create MainWindow (constructor)");
 
-            BriraTor.CGCommon.MessageBox.SetApplication(this);
-            BriraTor.CGCommon.OpenFileDialog.SetApplication(this);
-            BriraTor.CGCommon.SaveFileDialog.SetApplication(this);
+            BriraTor.ReportGui.MessageBox.SetApplication(this);
+            BriraTor.ReportGui.OpenFileDialog.SetApplication(this);
+            BriraTor.ReportGui.SaveFileDialog.SetApplication(this);
 
             // Loads all design objects.
             InitializeComponent();
@@ -85,9 +85,9 @@ namespace BriraTor.ReportGui
 
             // Access rights are read once at startup. UpdateEnabled uses them on every workspace
             // switch, so a rights change only takes effect after a restart.
-            hasOwnStatReport = DbCache.AccessFunctions.HasAccessFunction(AccessRight.View,
+            hasOwnStatReport = DbCache.AccessFunctions.HasAccessFunction(AccessRight.own,
                                                                          "statReport");
-            hasModifyStatReport = DbCache.AccessFunctions.HasAccessFunction(AccessRight.Create,
+            hasModifyStatReport = DbCache.AccessFunctions.HasAccessFunction(AccessRight.modify,
                                                                             "statReport");
 
             //Show MainWindow
@@ -106,7 +106,7 @@ namespace BriraTor.ReportGui
             myCustomFilter = new GuiControls.CustomFilter();
             // CustomFilter opens reports through this delegate, so the tab limit and counting in
             // AddCrystalControlToTab apply to reports opened from the filter too.
-            myCustomFilter.AddReportToTab = new AddReportToTabDelegate(AddCrystalControlToTab);
+            myCustomFilter.AddReportToTab = new GuiControls.CustomFilter.AddReportToTabDelegate(AddCrystalControlToTab);
             tabbedMdiHost.IsCloseButtonOnTab = true;
             toolWindow1_2.Content = myCustomFilter;
 

@@ -133,7 +133,7 @@ namespace BriraTor.ReportGui
              * Populate with filters
              */
 
-            List<NamedFilter> filters = DbPort.DbCache.AllFilters.Where(f => f.FilterType == NamedFilterType.COMMON).ToList();
+            List<NamedFilter> filters = DbPort.DbCache.AllFilters.Where(f => f.FilterType == NamedFilterType.@global).ToList();
             rowIndex = 0;
             foreach (NamedFilter filter in filters)
             {

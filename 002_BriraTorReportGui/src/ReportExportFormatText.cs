@@ -75,18 +75,18 @@ namespace BriraTor.ReportGui
     /// </summary>
     public static ReportExportFormatTextMapping[] AllFormats =
     {
-      new ReportExportFormatTextMapping(ReportExportFormat.REPORT_EXPORT_FORMAT_RPT,   ReportLanguage.REPORT_EXPORT_FORMAT_RPT_TEXT,  "rpt"),
-      new ReportExportFormatTextMapping(ReportExportFormat.REPORT_EXPORT_FORMAT_XLS,   ReportLanguage.REPORT_EXPORT_FORMAT_XLS_TEXT,  "xls"),
-      new ReportExportFormatTextMapping(ReportExportFormat.REPORT_EXPORT_FORMAT_REC,   ReportLanguage.REPORT_EXPORT_FORMAT_REC_TEXT,  "xls"),
-      new ReportExportFormatTextMapping(ReportExportFormat.REPORT_EXPORT_FORMAT_XLSX,  ReportLanguage.REPORT_EXPORT_FORMAT_XLSX_TEXT, "xlsx"),
-      new ReportExportFormatTextMapping(ReportExportFormat.REPORT_EXPORT_FORMAT_PDF,   ReportLanguage.REPORT_EXPORT_FORMAT_PDF_TEXT,  "pdf"),
-      new ReportExportFormatTextMapping(ReportExportFormat.REPORT_EXPORT_FORMAT_DOC,   ReportLanguage.REPORT_EXPORT_FORMAT_DOC_TEXT,  "doc"),
-      new ReportExportFormatTextMapping(ReportExportFormat.REPORT_EXPORT_FORMAT_RTF,   ReportLanguage.REPORT_EXPORT_FORMAT_RTF_TEXT,  "rtf"),
-      new ReportExportFormatTextMapping(ReportExportFormat.REPORT_EXPORT_FORMAT_TXT,   ReportLanguage.REPORT_EXPORT_FORMAT_TXT_TEXT,  "txt"),
-      new ReportExportFormatTextMapping(ReportExportFormat.REPORT_EXPORT_FORMAT_TAB,   ReportLanguage.REPORT_EXPORT_FORMAT_TAB_TEXT,  "tab"),
-      new ReportExportFormatTextMapping(ReportExportFormat.REPORT_EXPORT_FORMAT_HTM,   ReportLanguage.REPORT_EXPORT_FORMAT_HTM_TEXT,  "htm"),
-      new ReportExportFormatTextMapping(ReportExportFormat.REPORT_EXPORT_FORMAT_XML,   ReportLanguage.REPORT_EXPORT_FORMAT_XML_TEXT,  "xml"),
-      new ReportExportFormatTextMapping(ReportExportFormat.REPORT_EXPORT_FORMAT_XLSM,  ReportLanguage.REPORT_EXPORT_FORMAT_XLSM_TEXT, "xlsm"),
+      new ReportExportFormatTextMapping(ReportExportFormat.rpt,   ReportLanguage.REPORT_EXPORT_FORMAT_RPT_TEXT,  "rpt"),
+      new ReportExportFormatTextMapping(ReportExportFormat.xls,   ReportLanguage.REPORT_EXPORT_FORMAT_XLS_TEXT,  "xls"),
+      new ReportExportFormatTextMapping(ReportExportFormat.rec,   ReportLanguage.REPORT_EXPORT_FORMAT_REC_TEXT,  "xls"),
+      new ReportExportFormatTextMapping(ReportExportFormat.xlsx,  ReportLanguage.REPORT_EXPORT_FORMAT_XLSX_TEXT, "xlsx"),
+      new ReportExportFormatTextMapping(ReportExportFormat.pdf,   ReportLanguage.REPORT_EXPORT_FORMAT_PDF_TEXT,  "pdf"),
+      new ReportExportFormatTextMapping(ReportExportFormat.doc,   ReportLanguage.REPORT_EXPORT_FORMAT_DOC_TEXT,  "doc"),
+      new ReportExportFormatTextMapping(ReportExportFormat.rtf,   ReportLanguage.REPORT_EXPORT_FORMAT_RTF_TEXT,  "rtf"),
+      new ReportExportFormatTextMapping(ReportExportFormat.txt,   ReportLanguage.REPORT_EXPORT_FORMAT_TXT_TEXT,  "txt"),
+      new ReportExportFormatTextMapping(ReportExportFormat.tab,   ReportLanguage.REPORT_EXPORT_FORMAT_TAB_TEXT,  "tab"),
+      new ReportExportFormatTextMapping(ReportExportFormat.htm,   ReportLanguage.REPORT_EXPORT_FORMAT_HTM_TEXT,  "htm"),
+      new ReportExportFormatTextMapping(ReportExportFormat.xml,   ReportLanguage.REPORT_EXPORT_FORMAT_XML_TEXT,  "xml"),
+      new ReportExportFormatTextMapping(ReportExportFormat.xlsm,  ReportLanguage.REPORT_EXPORT_FORMAT_XLSM_TEXT, "xlsm"),
     };
   }
 }

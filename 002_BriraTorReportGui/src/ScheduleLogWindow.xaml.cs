@@ -133,11 +133,11 @@ namespace BriraTor.ReportGui
     /// </summary>
     private string mapEventToText(JobLogEventType eventType, string eventText)
     {
-      if (eventType == JobLogEventType.Startup)
+      if (eventType == JobLogEventType.serviceStart)
         return "BriraTor Report Server was started";
-      if (eventType == JobLogEventType.Shutdown)
+      if (eventType == JobLogEventType.serviceStop)
         return "BriraTor Report Server was stopped";
-      if(eventType == JobLogEventType.JobResult)
+      if(eventType == JobLogEventType.jobStop)
       {
         string s;
         try

@@ -1,4 +1,4 @@
-using BriraTor.StatTools.CustomFilter;
+using static BriraTor.StatTools.CustomFilter;
 using BriraTor.ReportGui.Properties;
 
 namespace BriraTor.ReportGui
@@ -49,10 +49,10 @@ namespace BriraTor.ReportGui
     /// </summary>
     private static StatToolsFilterStatusTextMapping[] All =
     {
-      new StatToolsFilterStatusTextMapping(ParseReturnStatus.Incorrect,     ReportLanguage.STAT_TOOLS_incorrectStoredProcedure_TEXT),
-      new StatToolsFilterStatusTextMapping(ParseReturnStatus.NoMethodName,  ReportLanguage.STAT_TOOLS_noStoredProcedure_TEXT),
-      new StatToolsFilterStatusTextMapping(ParseReturnStatus.NoFilterValues, ReportLanguage.STAT_TOOLS_noFilterValues_TEXT),
-      new StatToolsFilterStatusTextMapping(ParseReturnStatus.Other,         ReportLanguage.STAT_TOOLS_otherError_TEXT),
+      new StatToolsFilterStatusTextMapping(ParseReturnStatus.incorrectStoredProcedure,ReportLanguage.STAT_TOOLS_incorrectStoredProcedure_TEXT),
+      new StatToolsFilterStatusTextMapping(ParseReturnStatus.noStoredProcedure,ReportLanguage.STAT_TOOLS_noStoredProcedure_TEXT),
+      new StatToolsFilterStatusTextMapping(ParseReturnStatus.noFilterValues, ReportLanguage.STAT_TOOLS_noFilterValues_TEXT),
+      new StatToolsFilterStatusTextMapping(ParseReturnStatus.otherError,ReportLanguage.STAT_TOOLS_otherError_TEXT),
     };
   }
 }

@@ -1,4 +1,4 @@
-using BriraTor.StatTools.CustomReport;
+using static BriraTor.StatTools.CustomReport;
 using BriraTor.ReportGui.Properties;
 
 namespace BriraTor.ReportGui
@@ -49,14 +49,14 @@ namespace BriraTor.ReportGui
     /// </summary>
     private static StatToolsReportStatusTextMapping[] All =
     {
-      new StatToolsReportStatusTextMapping(ParseReturnStatus.NoFileName,               ReportLanguage.STAT_TOOLS_noFileNameSet_TEXT),
-      new StatToolsReportStatusTextMapping(ParseReturnStatus.NotAReport,               ReportLanguage.STAT_TOOLS_notAReport_TEXT),
-      new StatToolsReportStatusTextMapping(ParseReturnStatus.NotACustomReport,         ReportLanguage.STAT_TOOLS_notACustomReport_TEXT),
-      new StatToolsReportStatusTextMapping(ParseReturnStatus.IncorrectStatCollection,  ReportLanguage.STAT_TOOLS_incorrectStatCollection_TEXT),
-      new StatToolsReportStatusTextMapping(ParseReturnStatus.IncorrectFormula,         ReportLanguage.STAT_TOOLS_incorrectFormulas_TEXT),
-      new StatToolsReportStatusTextMapping(ParseReturnStatus.IncorrectTerm,            ReportLanguage.STAT_TOOLS_incorrectTerm_TEXT),
-      new StatToolsReportStatusTextMapping(ParseReturnStatus.IncorrectGroup,           ReportLanguage.STAT_TOOLS_incorrectGrouping_TEXT),
-      new StatToolsReportStatusTextMapping(ParseReturnStatus.OtherError,               ReportLanguage.STAT_TOOLS_otherError_TEXT),
+      new StatToolsReportStatusTextMapping(ParseReturnStatus.noFileNameSet,            ReportLanguage.STAT_TOOLS_noFileNameSet_TEXT),
+      new StatToolsReportStatusTextMapping(ParseReturnStatus.notAReport,               ReportLanguage.STAT_TOOLS_notAReport_TEXT),
+      new StatToolsReportStatusTextMapping(ParseReturnStatus.notACustomReport,         ReportLanguage.STAT_TOOLS_notACustomReport_TEXT),
+      new StatToolsReportStatusTextMapping(ParseReturnStatus.incorrectStatCollection,  ReportLanguage.STAT_TOOLS_incorrectStatCollection_TEXT),
+      new StatToolsReportStatusTextMapping(ParseReturnStatus.incorrectFormulas,        ReportLanguage.STAT_TOOLS_incorrectFormulas_TEXT),
+      new StatToolsReportStatusTextMapping(ParseReturnStatus.incorrectTerm,            ReportLanguage.STAT_TOOLS_incorrectTerm_TEXT),
+      new StatToolsReportStatusTextMapping(ParseReturnStatus.incorrectGrouping,          ReportLanguage.STAT_TOOLS_incorrectGrouping_TEXT),
+      new StatToolsReportStatusTextMapping(ParseReturnStatus.otherError,               ReportLanguage.STAT_TOOLS_otherError_TEXT),
     };
   }
 }

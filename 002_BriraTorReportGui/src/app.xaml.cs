@@ -209,7 +209,7 @@ namespace BriraTor.ReportGui
                 // in order to minimize the risk of parallell executions of jobs the jobs executes a random sleep in 1 to 29 seconds
                 Random ran = new Random();
                 int seconds = ran.Next(1, 30);
-                LogHandler.Log("App", "App_Startup", "Sleep " + seconds.ToString() + " seconds", LogLevel.Master, new List<object>()); 
+                LogHandler.Log("App", "App_Startup", "Sleep " + seconds.ToString() + " seconds", LogLevel.Debug, new List<object>()); 
                 Thread.Sleep(seconds * 1000);
 
                 new ReportUser(msgHandler, language, ass, ReportCommandLine.JobId);

@@ -203,7 +203,7 @@ namespace BriraTor.ReportGui.GuiControls
 
             // Numeral-statistics layouts are shown in a new tab. Other standard reports are shown
             // in a spreadsheet. A tailored report with any other layout produces no output here.
-            if (currentReport.GetLayoutType() == LayoutType.LayoutNumeralStatistics)
+            if (currentReport.GetLayoutType() == LayoutType.columns)
             {
                 var c = new CrystalControl();
                 c.Report = currentReport;
@@ -1089,7 +1089,7 @@ namespace BriraTor.ReportGui.GuiControls
             int filterParamsCount = 0;
             int orgAreaCount = 0;
             int subAreaCount = 0;
-            bool hasWriteEditAccess = DbPort.DbCache.AccessFunctions.HasAccessFunction(AccessRight.WriteEdit, "statReport");
+            bool hasWriteEditAccess = DbPort.DbCache.AccessFunctions.HasAccessFunction(AccessRight.modify, "statReport");
             foreach (FilterParam fp in currentAllFilterParams)
             {
                 if (fp.IsEnabled && fp.HasValue)
@@ -1113,7 +1113,7 @@ namespace BriraTor.ReportGui.GuiControls
             NamedFilter namedFilter = GetSelectedFilter() as NamedFilter;
             if (namedFilter != null)
             {   
-                isSharedFilter = (namedFilter.FilterType == NamedFilterType.Shared);
+                isSharedFilter = (namedFilter.FilterType == NamedFilterType.@global);
             }
             FilterListItem currentFilterItem = GetSelectedFilterListItem();
             // True when the only values set are one org area, or one org area plus one sub area.
@@ -1379,7 +1379,7 @@ namespace BriraTor.ReportGui.GuiControls
         /// </summary>
         public void HandleDbEvent(object sender, CGObjSavedEventArgs args)
         {
-            if (args.Event != SaveEvent.Update) return;
+            if (args.Event != SaveEvent.Changed) return;
             if (!(sender is TailoredReport)) return;
             if (!(currentReport is TailoredReport)) return;
 

@@ -145,7 +145,7 @@ namespace BriraTor.ReportGui.GuiControls {
             if(report is StandardReport) {
                 StandardReport stdReport = report as StandardReport;
                 imgReport.Source = Images.Image086_StandardReport;
-                if(stdReport.StdLayoutType.LayoutType == LayoutType.Column) {
+                if(stdReport.StdLayoutType.LayoutType == LayoutType.columns) {
                     imgLayoutType.Source = Images.Image093_Columns;
                 }
                 else {
@@ -243,8 +243,8 @@ namespace BriraTor.ReportGui.GuiControls {
             tbStatCollectionName.Text = report.StatCollection.GuiName;
 			
             if( report.Media.Find(
-                        m => (m.Media == BriraTor.ReportLib.Media.Call && 
-                              m.Direction == BriraTor.ReportLib.Direction.In)) != null) {
+                        m => (m.Media == BriraTor.ReportLib.Media.call && 
+                              m.Direction == BriraTor.ReportLib.Direction.incoming)) != null) {
                 imgCallInc.Visibility = Visibility.Visible;
             }
             else {
@@ -252,8 +252,8 @@ namespace BriraTor.ReportGui.GuiControls {
             }
 
             if( report.Media.Find(
-                        m => (m.Media == BriraTor.ReportLib.Media.Call && 
-                              m.Direction == BriraTor.ReportLib.Direction.Out)) != null) {
+                        m => (m.Media == BriraTor.ReportLib.Media.call && 
+                              m.Direction == BriraTor.ReportLib.Direction.outgoing)) != null) {
                 imgCallOut.Visibility = Visibility.Visible;
             }
             else {
@@ -261,8 +261,8 @@ namespace BriraTor.ReportGui.GuiControls {
             }
 
             if( report.Media.Find(
-                        m => (m.Media == BriraTor.ReportLib.Media.Call && 
-                              m.Direction == BriraTor.ReportLib.Direction.Camp)) != null) {
+                        m => (m.Media == BriraTor.ReportLib.Media.call && 
+                              m.Direction == BriraTor.ReportLib.Direction.campaign)) != null) {
                 imgCallCamp.Visibility = Visibility.Visible;
             }
             else {
@@ -270,8 +270,8 @@ namespace BriraTor.ReportGui.GuiControls {
             }
 
             if( report.Media.Find(
-                        m => (m.Media == BriraTor.ReportLib.Media.Email && 
-                              m.Direction == BriraTor.ReportLib.Direction.In)) != null) {
+                        m => (m.Media == BriraTor.ReportLib.Media.email && 
+                              m.Direction == BriraTor.ReportLib.Direction.incoming)) != null) {
                 imgEmailInc.Visibility = Visibility.Visible;
             }
             else {
@@ -279,8 +279,8 @@ namespace BriraTor.ReportGui.GuiControls {
             }
 			
             if( report.Media.Find(
-                        m => (m.Media == BriraTor.ReportLib.Media.Chat && 
-                              m.Direction == BriraTor.ReportLib.Direction.In)) != null) {
+                        m => (m.Media == BriraTor.ReportLib.Media.chat && 
+                              m.Direction == BriraTor.ReportLib.Direction.incoming)) != null) {
                 imgChatInc.Visibility = Visibility.Visible;
             }
             else {
@@ -331,8 +331,8 @@ namespace BriraTor.ReportGui.GuiControls {
             }
 			
             if(collection.Media.Find(
-                        m => (m.Media == BriraTor.ReportLib.Media.Call && 
-                              m.Direction == BriraTor.ReportLib.Direction.In)) != null) {
+                        m => (m.Media == BriraTor.ReportLib.Media.call && 
+                              m.Direction == BriraTor.ReportLib.Direction.incoming)) != null) {
                 imgCallInc.Visibility = Visibility.Visible;
             }
             else {
@@ -340,8 +340,8 @@ namespace BriraTor.ReportGui.GuiControls {
             }
 			
             if(collection.Media.Find(
-                        m => (m.Media == BriraTor.ReportLib.Media.Call && 
-                              m.Direction == BriraTor.ReportLib.Direction.Out)) != null) {
+                        m => (m.Media == BriraTor.ReportLib.Media.call && 
+                              m.Direction == BriraTor.ReportLib.Direction.outgoing)) != null) {
                 imgCallOut.Visibility = Visibility.Visible;
             }
             else {
@@ -349,8 +349,8 @@ namespace BriraTor.ReportGui.GuiControls {
             }
 
             if(collection.Media.Find(
-                        m => (m.Media == BriraTor.ReportLib.Media.Call && 
-                              m.Direction == BriraTor.ReportLib.Direction.Camp)) != null) {
+                        m => (m.Media == BriraTor.ReportLib.Media.call && 
+                              m.Direction == BriraTor.ReportLib.Direction.campaign)) != null) {
                 imgCallCamp.Visibility = Visibility.Visible;
             }
             else {
@@ -358,8 +358,8 @@ namespace BriraTor.ReportGui.GuiControls {
             }
 			
             if(collection.Media.Find(
-                        m => (m.Media == BriraTor.ReportLib.Media.Email && 
-                              m.Direction == BriraTor.ReportLib.Direction.In)) != null) {
+                        m => (m.Media == BriraTor.ReportLib.Media.email && 
+                              m.Direction == BriraTor.ReportLib.Direction.incoming)) != null) {
                 imgEmailInc.Visibility = Visibility.Visible;
             }
             else {
@@ -367,8 +367,8 @@ namespace BriraTor.ReportGui.GuiControls {
             }
 
             if(collection.Media.Find(
-                        m => (m.Media == BriraTor.ReportLib.Media.Chat && 
-                              m.Direction == BriraTor.ReportLib.Direction.In)) != null) {
+                        m => (m.Media == BriraTor.ReportLib.Media.chat && 
+                              m.Direction == BriraTor.ReportLib.Direction.incoming)) != null) {
                 imgChatInc.Visibility = Visibility.Visible;
             }
             else {
@@ -556,16 +556,16 @@ namespace BriraTor.ReportGui.GuiControls {
             String tooltip = "";
             if(currentRptStatColl.IsReport()) {
                 ReportItem item = (ReportItem)currentRptStatColl;
-                if(item.Item is StandardReport && ((item.Item as StandardReport).StdLayoutType.LayoutType == LayoutType.Column)) {
+                if(item.Item is StandardReport && ((item.Item as StandardReport).StdLayoutType.LayoutType == LayoutType.columns)) {
                     tooltip = ReportLanguage.WSPREVIEW_LAYOUT_TYPE_COLUMNS_HINT;
                 }
-                else if((item.Item is StandardReport && ((item.Item as StandardReport).StdLayoutType.LayoutType == LayoutType.Graph))) {
+                else if((item.Item is StandardReport && ((item.Item as StandardReport).StdLayoutType.LayoutType == LayoutType.graph))) {
                     tooltip = ReportLanguage.WSPREVIEW_LAYOUT_TYPE_GRAPH_HINT;
                 }
-                else if((item.Item as TailoredReport).Layout.LayoutType == LayoutType.Column) {
+                else if((item.Item as TailoredReport).Layout.LayoutType == LayoutType.columns) {
                     tooltip = ReportLanguage.WSPREVIEW_LAYOUT_TYPE_COLUMNS_HINT;
                 }
-                else if((item.Item as TailoredReport).Layout.LayoutType == LayoutType.Graph) {
+                else if((item.Item as TailoredReport).Layout.LayoutType == LayoutType.graph) {
                     tooltip = ReportLanguage.WSPREVIEW_LAYOUT_TYPE_GRAPH_HINT;
                 }
             }

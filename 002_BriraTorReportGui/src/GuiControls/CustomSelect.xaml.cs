@@ -6,9 +6,8 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Media;
 using BriraTor.ReportLib;
-using BriraTor.ReportLib.DbPort;
+using static BriraTor.ReportLib.DbPort;
 using System.Collections.ObjectModel;
-using BriraTor.ReportLib.Graph;
 using BriraTor.ReportGui.Properties;
 
 namespace BriraTor.ReportGui.GuiControls
@@ -441,7 +440,7 @@ namespace BriraTor.ReportGui.GuiControls
                 bool isGlobal = !selected.GetTailoredReport().Global;
                 bool isBuiltin = selected.GetTailoredReport().Builtin;
                 bool hasStatReportRights = DbCache.AccessFunctions.HasAccessFunction(
-                    AccessRight.GlobalGrant,
+                    AccessRight.own,
                     "statReport");
 
                 // no delete/modify rights
@@ -1011,25 +1010,25 @@ namespace BriraTor.ReportGui.GuiControls
             }
             else if (type == "call_inc")
             {
-                SetCurrentMedia(Media.call, Direction.incommingCall);
+                SetCurrentMedia(Media.call, Direction.incoming);
             }
             else if (type == "call_out")
             {
-                SetCurrentMedia(Media.call, Direction.outgoingCall);
+                SetCurrentMedia(Media.call, Direction.outgoing);
             }
             else if (type == "call_camp")
             {
-                SetCurrentMedia(Media.call, Direction.campaignCall);
+                SetCurrentMedia(Media.call, Direction.campaign);
             }
             else if (type == "email_inc")
             {
                 // E-mail and chat use the incoming-call direction value as their incoming
                 // direction.
-                SetCurrentMedia(Media.email, Direction.incommingCall);
+                SetCurrentMedia(Media.email, Direction.incoming);
             }
             else if (type == "chat_inc")
             {
-                SetCurrentMedia(Media.chat, Direction.incommingCall);
+                SetCurrentMedia(Media.chat, Direction.incoming);
             }
         }
 

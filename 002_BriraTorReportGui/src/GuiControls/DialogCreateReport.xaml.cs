@@ -93,7 +93,7 @@ namespace BriraTor.ReportGui.GuiControls
 		{
 			// Global scope is selectable only with the always-publish right for statReport.
 			bool hasPublicationRight = DbPort.DbCache.AccessFunctions.HasAccessFunction(
-				AccessRight.REPORT_PUBLISH_ALWAYS,
+				AccessRight.own,
 				"statReport");
 
 			// Checking Personal here fires rbPersonal_Checked after InitializeComponent, so

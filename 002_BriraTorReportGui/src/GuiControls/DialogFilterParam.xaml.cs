@@ -9,9 +9,8 @@ namespace BriraTor.ReportGui.GuiControls
     using System.Runtime.InteropServices;
     using System.Windows.Interop;
 
-    using BriraTor.GuiReportLib;
     using BriraTor.ReportLib;
-    using BriraTor.ReportLib.DbPort;
+    using static BriraTor.ReportLib.DbPort;
     using System.Windows.Threading;
     using System.Windows.Controls.Primitives;
     using System.Windows.Media;
@@ -221,7 +220,7 @@ namespace BriraTor.ReportGui.GuiControls
 
             this.EnableContentForFilterInterval();
 
-            if (this.filterParam.Term.TermDatatype == TermDataType.floatdata)
+            if (this.filterParam.Term.TermDatatype == TermDataType.RealTerm)
             {
                 this.tbLowerValue.Update(GuiTools.IsFloatChar);
                 this.tbUpperValue.Update(GuiTools.IsFloatChar);

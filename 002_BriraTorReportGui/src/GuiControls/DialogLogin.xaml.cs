@@ -1,7 +1,7 @@
 using BriraTor.CGCommon;
 using BriraTor.Registry;
 using BriraTor.ReportLib;
-using BriraTor.ReportLib.DbPort;
+using static BriraTor.ReportLib.DbPort;
 using BriraTor.StatTools;
 using System;
 using System.Linq;

@@ -102,19 +102,19 @@ namespace BriraTor.ReportGui.GuiControls
             // Each list is built as its own copy, so removing entries from one never affects the
             // other lists or AllFormats.
             allExportFormats = ReportExportFormatText.AllFormats.ToList();
-            allExportFormats.Remove(allExportFormats.Find(f => f.ReportFmt == ReportExportFormat.String));
+            allExportFormats.Remove(allExportFormats.Find(f => f.ReportFmt == ReportExportFormat.xlsm));
             emailExportFormats = ReportExportFormatText.AllFormats.ToList();
-            emailExportFormats.Remove(emailExportFormats.Find(f => f.ReportFmt == ReportExportFormat.Email));
-            emailExportFormats.Remove(emailExportFormats.Find(f => f.ReportFmt == ReportExportFormat.String));
+            emailExportFormats.Remove(emailExportFormats.Find(f => f.ReportFmt == ReportExportFormat.rpt));
+            emailExportFormats.Remove(emailExportFormats.Find(f => f.ReportFmt == ReportExportFormat.xlsm));
             
             graphicExportFormats = new List<ReportExportFormatTextMapping>();
             // This list always holds exactly one entry. Later code relies on
             // graphicExportFormats[0] existing.
-            graphicExportFormats.Add(ReportExportFormatText.AllFormats.ToList().Find(f => f.ReportFmt == ReportExportFormat.String));
+            graphicExportFormats.Add(ReportExportFormatText.AllFormats.ToList().Find(f => f.ReportFmt == ReportExportFormat.xlsm));
 
             // File export stays disabled in the XAML and is unlocked only for users with the
             // reportToFile supervisor right.
-            if (DbPort.DbCache.AccessFunctions.HasAccessFunction(AccessRight.SupervisorFunc, "reportToFile"))
+            if (DbPort.DbCache.AccessFunctions.HasAccessFunction(AccessRight.execute, "reportToFile"))
                 rbFile.IsEnabled = true;
 
        }
@@ -828,7 +828,7 @@ namespace BriraTor.ReportGui.GuiControls
             // needed: the statReport right, the current user being the owner, and the job not
             // using a non-global tailored report or a StaffGroup named filter.
             btnChangeOwner.IsEnabled = true;
-            if (!DbPort.DbCache.AccessFunctions.HasAccessFunction(AccessRight.AllRaoFunc, "statReport"))
+            if (!DbPort.DbCache.AccessFunctions.HasAccessFunction(AccessRight.own, "statReport"))
             {
                 btnChangeOwner.IsEnabled = false;
                 return;
@@ -844,7 +844,7 @@ namespace BriraTor.ReportGui.GuiControls
             {
                 btnChangeOwner.IsEnabled = false;
             }
-            if ((job.Filter != null) && (job.Filter is NamedFilter) && ((job.Filter as NamedFilter).FilterType == NamedFilterType.StaffGroup))
+            if ((job.Filter != null) && (job.Filter is NamedFilter) && ((job.Filter as NamedFilter).FilterType == NamedFilterType.personal))
             {
                 btnChangeOwner.IsEnabled = false;
             }
@@ -891,7 +891,7 @@ namespace BriraTor.ReportGui.GuiControls
                 
                 // Only matrix layouts offer a choice of format. Other layouts are always exported
                 // with the single String format.
-                if (currentJob.Report.GetLayoutType() == LayoutType.Matrix)
+                if (currentJob.Report.GetLayoutType() == LayoutType.columns)
                 {
                     // unless graph, create from all formats  (excluding email and string)
                     cbExportFormat.ItemsSource = emailExportFormats;
@@ -913,7 +913,7 @@ namespace BriraTor.ReportGui.GuiControls
                 // Any export parameters that are not e-mail are treated as file parameters.
                 FileExportParameters p = currentJob.ExportParameters as FileExportParameters;
                 
-                if (currentJob.Report.GetLayoutType() == LayoutType.Matrix)
+                if (currentJob.Report.GetLayoutType() == LayoutType.columns)
                 {
                     // unless graph, create from all formats  (excluding string)
                     cbExportFormat.ItemsSource = allExportFormats;
@@ -926,7 +926,7 @@ namespace BriraTor.ReportGui.GuiControls
                 }
                 rbFile.IsChecked           = true;
                 tbFileName.Text            = p.FileName;
-                if (p.FileDirType == ReportExportFileDirType.YearMonth)
+                if (p.FileDirType == ReportExportFileDirType.dateDir)
                 {
                     rbDirTypeDate.IsChecked   = true;
                 }
@@ -983,25 +983,25 @@ namespace BriraTor.ReportGui.GuiControls
                     {
                         switch (day)
                         {
-                            case ScheduleWeekDays.Monday:
+                            case ScheduleWeekDays.monday:
                                 cbMonday.IsChecked = true;
                                 break;
-                            case ScheduleWeekDays.Tuesday:
+                            case ScheduleWeekDays.tuesday:
                                 cbTuesday.IsChecked = true;
                                 break;
-                            case ScheduleWeekDays.Wednesday:
+                            case ScheduleWeekDays.wednesday:
                                 cbWednesday.IsChecked = true;
                                 break;
-                            case ScheduleWeekDays.Thursday:
+                            case ScheduleWeekDays.thursday:
                                 cbThursday.IsChecked = true;
                                 break;
-                            case ScheduleWeekDays.Friday:
+                            case ScheduleWeekDays.friday:
                                 cbFriday.IsChecked = true;
                                 break;
-                            case ScheduleWeekDays.Saturday:
+                            case ScheduleWeekDays.saturday:
                                 cbSaturday.IsChecked = true;
                                 break;
-                            case ScheduleWeekDays.Sunday:
+                            case ScheduleWeekDays.sunday:
                                 cbSunday.IsChecked = true;
                                 break;
                         }
@@ -1346,31 +1346,31 @@ namespace BriraTor.ReportGui.GuiControls
 
                     if (cbMonday.IsChecked == true)
                     {
-                        d.WeekDays.Add(ScheduleWeekDays.Monday);
+                        d.WeekDays.Add(ScheduleWeekDays.monday);
                     }
                     if (cbTuesday.IsChecked == true)
                     {
-                        d.WeekDays.Add(ScheduleWeekDays.Tuesday);
+                        d.WeekDays.Add(ScheduleWeekDays.tuesday);
                     }
                     if (cbWednesday.IsChecked == true)
                     {
-                        d.WeekDays.Add(ScheduleWeekDays.Wednesday);
+                        d.WeekDays.Add(ScheduleWeekDays.wednesday);
                     }
                     if (cbThursday.IsChecked == true)
                     {
-                        d.WeekDays.Add(ScheduleWeekDays.Thursday);
+                        d.WeekDays.Add(ScheduleWeekDays.thursday);
                     }
                     if (cbFriday.IsChecked == true)
                     {
-                        d.WeekDays.Add(ScheduleWeekDays.Friday);
+                        d.WeekDays.Add(ScheduleWeekDays.friday);
                     }
                     if (cbSaturday.IsChecked == true)
                     {
-                        d.WeekDays.Add(ScheduleWeekDays.Saturday);
+                        d.WeekDays.Add(ScheduleWeekDays.saturday);
                     }
                     if (cbSunday.IsChecked == true)
                     {
-                        d.WeekDays.Add(ScheduleWeekDays.Sunday);
+                        d.WeekDays.Add(ScheduleWeekDays.sunday);
                     }
                     day = d;
                 }
@@ -1442,12 +1442,12 @@ namespace BriraTor.ReportGui.GuiControls
                 p.FileName       = tbFileName.Text;
                 if (rbDirTypeDate.IsChecked == true)
                 {
-                    p.FileDirType    = ReportExportFileDirType.YearMonth;
+                    p.FileDirType    = ReportExportFileDirType.dateDir;
                     p.FileDirName    = "";
                 }
                 else
                 {
-                    p.FileDirType    = ReportExportFileDirType.Custom;
+                    p.FileDirType    = ReportExportFileDirType.jobDir;
                     p.FileDirName    = tbFileDirName.Text;
                 }
 
@@ -1458,7 +1458,7 @@ namespace BriraTor.ReportGui.GuiControls
             // DbSaveStatus compares the clone's content with the stored values. Save is enabled
             // only when something really differs, so changing a field and changing it back
             // disables Save again.
-            if (clonedJob.DbSaveStatus == CGCommon.SaveStatus.HasChanged)
+            if (clonedJob.DbSaveStatus == CGCommon.SaveStatus.Changed)
             {
 
                 // Calculate next start (Workaround - gives incorrect results since another timezone ? )
@@ -1535,7 +1535,7 @@ namespace BriraTor.ReportGui.GuiControls
             // For matrix layouts the earlier format is kept when it is still in the e-mail list;
             // otherwise the first e-mail format is used. For example, a file-only format falls
             // back to emailExportFormats[0].
-            if (job == null || job.Report.GetLayoutType() == LayoutType.Matrix)
+            if (job == null || job.Report.GetLayoutType() == LayoutType.columns)
             {
                 // unless graph, create from all formats  (excluding email and string)
                 ReportExportFormatTextMapping selectedFormat = cbExportFormat.SelectedItem as ReportExportFormatTextMapping;
@@ -1582,7 +1582,7 @@ namespace BriraTor.ReportGui.GuiControls
             }
             // For matrix layouts the earlier format is kept when it is still in the file list;
             // otherwise the first file format is used.
-            if (job == null || job.Report.GetLayoutType() == LayoutType.Matrix)
+            if (job == null || job.Report.GetLayoutType() == LayoutType.columns)
             {
                 // unless graph, create from all formats  (excluding string)
                 ReportExportFormatTextMapping selectedFormat = cbExportFormat.SelectedItem as ReportExportFormatTextMapping;
@@ -2110,7 +2110,7 @@ namespace BriraTor.ReportGui.GuiControls
 
                     // CurrentReport is read without a null check, so this handler assumes a report
                     // is selected while editing.
-                    if (mainWindow.myCustomSelect.CurrentReport.GetLayoutType() == LayoutType.Matrix)
+                    if (mainWindow.myCustomSelect.CurrentReport.GetLayoutType() == LayoutType.columns)
                     {
                         // unless graph, create from all formats  (excluding email and string)
                         cbExportFormat.ItemsSource = emailExportFormats;
@@ -2134,7 +2134,7 @@ namespace BriraTor.ReportGui.GuiControls
                 else
                 {
 
-                    if (mainWindow.myCustomSelect.CurrentReport.GetLayoutType() == LayoutType.Matrix)
+                    if (mainWindow.myCustomSelect.CurrentReport.GetLayoutType() == LayoutType.columns)
                     {
                         // unless graph, create from all formats  (excluding string)
                         cbExportFormat.ItemsSource = allExportFormats;

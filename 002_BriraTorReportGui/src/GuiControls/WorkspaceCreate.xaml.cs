@@ -6,7 +6,7 @@ using System.Text;
 using System.IO;
 using BriraTor.CGCommon;
 using BriraTor.ReportLib;
-using BriraTor.ReportLib.DbPort;
+using static BriraTor.ReportLib.DbPort;
 using BriraTor.ReportEngine;
 using System.Windows;
 using System.Windows.Controls;
@@ -164,18 +164,18 @@ namespace BriraTor.ReportGui.GuiControls
             textBoxInfo.Text = currentReport.InfoText;
 
             // Media:
-            cbCallIncoming.IsEnabled = (currentReport.StatCollection.Media.Find(m => (m.Media == Media.Call && m.Direction == Direction.Incoming)) != null);
-            cbCallOutgoing.IsEnabled = (currentReport.StatCollection.Media.Find(m => (m.Media == Media.Call && m.Direction == Direction.Outgoing)) != null);
-            cbCallCampaign.IsEnabled = (currentReport.StatCollection.Media.Find(m => (m.Media == Media.Call && m.Direction == Direction.Campaign)) != null);
-            cbEmailIncoming.IsEnabled = (currentReport.StatCollection.Media.Find(m => (m.Media == Media.Email && m.Direction == Direction.Incoming)) != null);
-            cbChatIncoming.IsEnabled = (currentReport.StatCollection.Media.Find(m => (m.Media == Media.Chat && m.Direction == Direction.Incoming)) != null);
+            cbCallIncoming.IsEnabled = (currentReport.StatCollection.Media.Find(m => (m.Media == Media.call && m.Direction == Direction.incoming)) != null);
+            cbCallOutgoing.IsEnabled = (currentReport.StatCollection.Media.Find(m => (m.Media == Media.call && m.Direction == Direction.outgoing)) != null);
+            cbCallCampaign.IsEnabled = (currentReport.StatCollection.Media.Find(m => (m.Media == Media.call && m.Direction == Direction.campaign)) != null);
+            cbEmailIncoming.IsEnabled = (currentReport.StatCollection.Media.Find(m => (m.Media == Media.email && m.Direction == Direction.incoming)) != null);
+            cbChatIncoming.IsEnabled = (currentReport.StatCollection.Media.Find(m => (m.Media == Media.chat && m.Direction == Direction.incoming)) != null);
             // Setting IsChecked raises the Checked and Unchecked handlers. The Find guards in
             // those handlers keep this from adding duplicate media entries.
-            cbCallIncoming.IsChecked = !(currentReport.Media.Find(m => (m.Media == Media.Call && m.Direction == Direction.Incoming)) == null);
-            cbCallOutgoing.IsChecked = !(currentReport.Media.Find(m => (m.Media == Media.Call && m.Direction == Direction.Outgoing)) == null);
-            cbCallCampaign.IsChecked = !(currentReport.Media.Find(m => (m.Media == Media.Call && m.Direction == Direction.Campaign)) == null);
-            cbEmailIncoming.IsChecked = !(currentReport.Media.Find(m => (m.Media == Media.Email && m.Direction == Direction.Incoming)) == null);
-            cbChatIncoming.IsChecked = !(currentReport.Media.Find(m => (m.Media == Media.Chat && m.Direction == Direction.Incoming)) == null);
+            cbCallIncoming.IsChecked = !(currentReport.Media.Find(m => (m.Media == Media.call && m.Direction == Direction.incoming)) == null);
+            cbCallOutgoing.IsChecked = !(currentReport.Media.Find(m => (m.Media == Media.call && m.Direction == Direction.outgoing)) == null);
+            cbCallCampaign.IsChecked = !(currentReport.Media.Find(m => (m.Media == Media.call && m.Direction == Direction.campaign)) == null);
+            cbEmailIncoming.IsChecked = !(currentReport.Media.Find(m => (m.Media == Media.email && m.Direction == Direction.incoming)) == null);
+            cbChatIncoming.IsChecked = !(currentReport.Media.Find(m => (m.Media == Media.chat && m.Direction == Direction.incoming)) == null);
 
             // Layout, Grouping and Flags
             comboBoxLayout.ItemsSource = DbCache.AllTailoredLayouts;
@@ -710,16 +710,16 @@ namespace BriraTor.ReportGui.GuiControls
         {
             // The Find check keeps the media list free of duplicates when IsChecked is set from
             // code.
-            if (currentReport.Media.Find(m => (m.Media == Media.Call && m.Direction == Direction.Incoming)) == null)
+            if (currentReport.Media.Find(m => (m.Media == Media.call && m.Direction == Direction.incoming)) == null)
             {
-                currentReport.Media.Add(new ReportMedia(Media.Call, Direction.Incoming));
+                currentReport.Media.Add(new ReportMedia(Media.call, Direction.incoming));
             }
             EvaluateSave();
         }
 
         private void cbCallIncoming_Unchecked(object sender, RoutedEventArgs e)
         {
-            ReportMedia toRemove = currentReport.Media.Find(m => (m.Media == Media.Call && m.Direction == Direction.Incoming));
+            ReportMedia toRemove = currentReport.Media.Find(m => (m.Media == Media.call && m.Direction == Direction.incoming));
             if (toRemove != null)
                 currentReport.Media.Remove(toRemove);
             EvaluateSave();
@@ -727,16 +727,16 @@ namespace BriraTor.ReportGui.GuiControls
 
         private void cbCallOutgoing_Checked(object sender, RoutedEventArgs e)
         {
-            if (currentReport.Media.Find(m => (m.Media == Media.Call && m.Direction == Direction.Outgoing)) == null)
+            if (currentReport.Media.Find(m => (m.Media == Media.call && m.Direction == Direction.outgoing)) == null)
             {
-                currentReport.Media.Add(new ReportMedia(Media.Call, Direction.Outgoing));
+                currentReport.Media.Add(new ReportMedia(Media.call, Direction.outgoing));
             }
             EvaluateSave();
         }
 
         private void cbCallOutgoing_Unchecked(object sender, RoutedEventArgs e)
         {
-            ReportMedia toRemove = currentReport.Media.Find(m => (m.Media == Media.Call && m.Direction == Direction.Outgoing));
+            ReportMedia toRemove = currentReport.Media.Find(m => (m.Media == Media.call && m.Direction == Direction.outgoing));
             if (toRemove != null)
                 currentReport.Media.Remove(toRemove);
             EvaluateSave();
@@ -744,16 +744,16 @@ namespace BriraTor.ReportGui.GuiControls
 
         private void cbCallCampaign_Checked(object sender, RoutedEventArgs e)
         {
-            if (currentReport.Media.Find(m => (m.Media == Media.Call && m.Direction == Direction.Campaign)) == null)
+            if (currentReport.Media.Find(m => (m.Media == Media.call && m.Direction == Direction.campaign)) == null)
             {
-                currentReport.Media.Add(new ReportMedia(Media.Call, Direction.Campaign));
+                currentReport.Media.Add(new ReportMedia(Media.call, Direction.campaign));
             }
             EvaluateSave();
         }
 
         private void cbCallCampaign_Unchecked(object sender, RoutedEventArgs e)
         {
-            ReportMedia toRemove = currentReport.Media.Find(m => (m.Media == Media.Call && m.Direction == Direction.Campaign));
+            ReportMedia toRemove = currentReport.Media.Find(m => (m.Media == Media.call && m.Direction == Direction.campaign));
             if (toRemove != null)
                 currentReport.Media.Remove(toRemove);
             EvaluateSave();
@@ -761,16 +761,16 @@ namespace BriraTor.ReportGui.GuiControls
 
         private void cbEmailIncoming_Checked(object sender, RoutedEventArgs e)
         {
-            if (currentReport.Media.Find(m => (m.Media == Media.Email && m.Direction == Direction.Incoming)) == null)
+            if (currentReport.Media.Find(m => (m.Media == Media.email && m.Direction == Direction.incoming)) == null)
             {
-                currentReport.Media.Add(new ReportMedia(Media.Email, Direction.Incoming));
+                currentReport.Media.Add(new ReportMedia(Media.email, Direction.incoming));
             }
             EvaluateSave();
         }
 
         private void cbEmailIncoming_Unchecked(object sender, RoutedEventArgs e)
         {
-            ReportMedia toRemove = currentReport.Media.Find(m => (m.Media == Media.Email && m.Direction == Direction.Incoming));
+            ReportMedia toRemove = currentReport.Media.Find(m => (m.Media == Media.email && m.Direction == Direction.incoming));
             if (toRemove != null)
                 currentReport.Media.Remove(toRemove);
             EvaluateSave();
@@ -778,16 +778,16 @@ namespace BriraTor.ReportGui.GuiControls
 
         private void cbChatIncoming_Checked(object sender, RoutedEventArgs e)
         {
-            if (currentReport.Media.Find(m => (m.Media == Media.Chat && m.Direction == Direction.Incoming)) == null)
+            if (currentReport.Media.Find(m => (m.Media == Media.chat && m.Direction == Direction.incoming)) == null)
             {
-                currentReport.Media.Add(new ReportMedia(Media.Chat, Direction.Incoming));
+                currentReport.Media.Add(new ReportMedia(Media.chat, Direction.incoming));
             }
             EvaluateSave();
         }
 
         private void cbChatIncoming_Unchecked(object sender, RoutedEventArgs e)
         {
-            ReportMedia toRemove = currentReport.Media.Find(m => (m.Media == Media.Chat && m.Direction == Direction.Incoming));
+            ReportMedia toRemove = currentReport.Media.Find(m => (m.Media == Media.chat && m.Direction == Direction.incoming));
             if (toRemove != null)
                 currentReport.Media.Remove(toRemove);
             EvaluateSave();
@@ -1322,7 +1322,7 @@ namespace BriraTor.ReportGui.GuiControls
             {
                 InitVerifyFormulaControl();
                 // The checker is created only when a formula actually needs to be compiled.
-                complexFormula.DataFormulaCorrect = verifyFormulaControl.CheckFormula(complexFormula.DataFormula, FormulaParser.FormulaType.Crystal3); 
+                complexFormula.DataFormulaCorrect = verifyFormulaControl.CheckFormula(complexFormula.DataFormula, FormulaParser.FormulaType.Detail); 
             }
             if (complexFormula.tokenizedGroupFormula.HasInvalidTerm)
             {
@@ -1334,7 +1334,7 @@ namespace BriraTor.ReportGui.GuiControls
                 InitVerifyFormulaControl();
                 // The grouping and totaling parts may be empty and are still passed to the
                 // checker.
-                complexFormula.GroupFormulaCorrect = verifyFormulaControl.CheckFormula(complexFormula.GroupFormula, FormulaParser.FormulaType.Crystal3);
+                complexFormula.GroupFormulaCorrect = verifyFormulaControl.CheckFormula(complexFormula.GroupFormula, FormulaParser.FormulaType.Grouping);
             }
             if (complexFormula.tokenizedTotalingFormula.HasInvalidTerm)
             {
@@ -1344,7 +1344,7 @@ namespace BriraTor.ReportGui.GuiControls
             else
             {
                 InitVerifyFormulaControl();
-                complexFormula.TotalingFormulaCorrect = verifyFormulaControl.CheckFormula(complexFormula.TotalingFormula, FormulaParser.FormulaType.Crystal3);
+                complexFormula.TotalingFormulaCorrect = verifyFormulaControl.CheckFormula(complexFormula.TotalingFormula, FormulaParser.FormulaType.Summary);
             }
             // The formula counts as valid only when all three parts pass, and only then is Check
             // disabled.

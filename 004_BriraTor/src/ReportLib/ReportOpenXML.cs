@@ -8,7 +8,6 @@ using DocumentFormat.OpenXml.Spreadsheet;
 using xSpreadsheet = DocumentFormat.OpenXml.Spreadsheet;
 using BriraTor.CGCommon;
 using BriraTor.InformantAPI;
-using BriraTor.CGClientLib;
 
 namespace BriraTor.ReportLib
 {
