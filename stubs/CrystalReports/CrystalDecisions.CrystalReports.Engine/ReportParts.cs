@@ -205,7 +205,7 @@ namespace CrystalDecisions.CrystalReports.Engine
 
     private bool IsKnownField(string field) {
       if(field.StartsWith("@")) {
-        return document.DataDefinition.FormulaFields.Exists(f => f.Name == field.Substring(1));
+        return document.DataDefinition.FormulaFields.Exists(f => string.Equals(f.Name, field.Substring(1), StringComparison.OrdinalIgnoreCase));
       }
       int dot = field.LastIndexOf('.');
       return dot > 0 && dot < field.Length - 1 &&
