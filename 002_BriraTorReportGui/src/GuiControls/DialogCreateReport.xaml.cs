@@ -85,7 +85,7 @@ namespace BriraTor.ReportGui.GuiControls
 			tbReportName.Text = newName;
 			
 			if (owner != null) this.Owner = owner;
-			// The scope radio button still starts at Personal regardless of report.Global.
+			// The scope radio button starts at the report's scope when the user may choose Global.
 			Init(report.Global);
 		}
 		
@@ -96,9 +96,9 @@ namespace BriraTor.ReportGui.GuiControls
 				AccessRight.own,
 				"statReport");
 
-			// Checking Personal here fires rbPersonal_Checked after InitializeComponent, so
-			// lbPublish exists and is collapsed.
-			rbPersonal.IsChecked = true;
+			// Checking a scope here fires its Checked handler after InitializeComponent, so
+			// lbPublish exists.
+			if (global && hasPublicationRight) rbGlobal.IsChecked = true; else rbPersonal.IsChecked = true;
 			if (hasPublicationRight) rbGlobal.IsEnabled = true; else rbGlobal.IsEnabled = false;
 
 			publishedOrgAreas = new List<PublishedOrgarea>();

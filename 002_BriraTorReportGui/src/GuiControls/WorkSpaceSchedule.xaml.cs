@@ -185,9 +185,9 @@ namespace BriraTor.ReportGui.GuiControls
             ListSortDirection sortDir = (clickedColumn.SortDirection != ListSortDirection.Ascending) ? ListSortDirection.Ascending : ListSortDirection.Descending;
             clickedColumn.SortDirection = sortDir;
             ListCollectionView listView = (ListCollectionView)CollectionViewSource.GetDefaultView(dgJobs.ItemsSource);
-            // DisplayIndex is cast directly to JobColumn. Reordering or inserting grid columns
-            // therefore changes which field is sorted unless the enum is kept in step.
-            comparer = new ScheduledJobsComparer(sortDir, (ScheduledJobsComparer.JobColumn)e.Column.DisplayIndex);
+            // The grid's columns (Name, Active, Next start, Owner) map to their comparer columns.
+            ScheduledJobsComparer.JobColumn[] shownColumns = { ScheduledJobsComparer.JobColumn.JobName, ScheduledJobsComparer.JobColumn.Active, ScheduledJobsComparer.JobColumn.NextRun, ScheduledJobsComparer.JobColumn.Owner };
+            comparer = new ScheduledJobsComparer(sortDir, shownColumns[dgJobs.Columns.IndexOf(e.Column)]);
             // Setting CustomSort re-sorts the view in place. The ObservableCollection itself keeps
             // its original order.
             listView.CustomSort = comparer;

@@ -147,7 +147,7 @@ namespace BriraTor.ReportGui.GuiControls
             labelCollection.Content = GuiTools.ContentQuoteUnderscore(currentReport.StatCollection.GuiName);
             textBoxGuiName.Text = currentReport.GuiName;
             GuiTools.SetContentState(textBoxGuiName, GuiTools.ContentState.Complete);
-            textBoxGuiName.SetResourceReference(Control.BackgroundProperty, SystemColors.WindowColor);
+            textBoxGuiName.SetResourceReference(Control.BackgroundProperty, SystemColors.WindowBrushKey);
             if (currentReport.Global)
             {
                 imagePersonal.Visibility = Visibility.Hidden;
