@@ -30,7 +30,7 @@ public static class JobExecution
             string strFolder = ReportCommandLine.Folder;
             string strUserName = ReportCommandLine.UserName;
             string strPassword = ReportCommandLine.Password;
-            string language = ReportCommandLine.Language;
+            string language = ReportUser.CurrentUser.LangName; // as resolved by App_Startup (-lang or UI culture)
 
             //Login, including error handling                
             try

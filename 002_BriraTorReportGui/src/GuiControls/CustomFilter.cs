@@ -998,6 +998,7 @@ namespace BriraTor.ReportGui.GuiControls
             if (f == null || f.Filter == null) return;
             if (mainWindow.GetOperation() == BriraTor.ReportGui.GuiTools.Operation.Schedule)
             {
+                skipNextFilterSelectionChangedEvent = true; // keep the edited values: choosing the placeholder by hand would clear them
                 SelectFilter(0);
             }
             else

@@ -100,6 +100,7 @@ namespace BriraTor.ReportGui.GuiControls {
             // UpdateWindow can read it. If a typed overload then finds a null item, DeselectReport
             // clears it again.
             this.currentRptStatColl = rptStatColl;
+            imgStatCollection.Source = Images.Image373_StatCollection;
             imgStatCollection.Visibility = Visibility.Visible;
             tbTimeUnit.Visibility = Visibility.Visible;
             spTimeUnits.Visibility = Visibility.Visible;

@@ -30,7 +30,9 @@ namespace BriraTor.ReportGui.GuiControls
 		{
 			InitializeComponent();
 			filterParams = paramList;
-			Filter = (filter == null) ? new NamedFilter() : filter.Clone() as NamedFilter;
+			// The clone is taken of the cached filter (the list holds clones of it), so that saving
+			// it changes the cached filter and the rebuilt list shows the saved filter.
+			Filter = (filter == null) ? new NamedFilter() : DbPort.DbCache.AllFilters.GetByDBName(filter.DbName).Clone() as NamedFilter;
 			// Terms that the report has no row for are kept; the rows replace all others.
 			Filter.FilterTerms = Filter.FilterTerms.Where(ft => !paramList.Any(p => p.Term.DbName == ft.Term.DbName)).ToList();
 			foreach (FilterParam fp in paramList)

@@ -140,7 +140,8 @@ namespace BriraTor.ReportGui.GuiControls
                 FilterValuesTerm = copy as FilterValuesTerm;
             else
                 FilterIntervalTerm = copy as FilterIntervalTerm;
-            Update(type);
+            // Only a sub parameter moves to the given view; org and sub area rows keep their own fields.
+            Update(ViewType == ParamType.subParam ? type : ViewType);
         }
 
         /// <summary>

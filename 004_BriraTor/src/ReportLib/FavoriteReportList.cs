@@ -16,9 +16,12 @@ namespace BriraTor.ReportLib
                 base.Add(report);
         }
 
+        /// <summary>
+        /// Removes the report with this id; like List.Remove, null removes nothing.
+        /// </summary>
         public new void Remove(Report report)
         {
-            RemoveAll(r => r.Id == report.Id);
+            RemoveAll(r => report != null && r.Id == report.Id);
         }
 
         public bool IsFavoriteReport(Report report)

@@ -21,9 +21,12 @@ namespace BriraTor.ReportLib
                 RemoveRange(MaxCount, Count - MaxCount);
         }
 
+        /// <summary>
+        /// Removes the report with this id; like List.Remove, null removes nothing.
+        /// </summary>
         public new void Remove(Report report)
         {
-            RemoveAll(r => r.Id == report.Id);
+            RemoveAll(r => report != null && r.Id == report.Id);
         }
 
         public bool IsLatestReport(Report report)
