@@ -61,11 +61,15 @@ namespace BriraTor.Tests
             for (int i = 0; i < 60; i++)
                 LogHandler.LogDebug(this, "Fill", new string('x', 40) + i);
             LogHandler.StopAll();
-            Thread.Sleep(1500);
-
-            var logs = Directory.GetFiles(folder, "*logtester*.log");
+            string[] logs = null;
+            string all = "";
+            for (int i = 0; i < 100 && !all.Contains("x59"); i++)
+            {
+                Thread.Sleep(100);
+                logs = Directory.GetFiles(folder, "*logtester*.log");
+                all = string.Join("", logs.Select(File.ReadAllText));
+            }
             Assert.Equal(2, logs.Length);
-            var all = string.Join("", logs.Select(File.ReadAllText));
             Assert.Contains("<Module>: RegistryLogTests", all);
             Assert.Contains("x59", all);
             var startup = Directory.GetFiles(folder, "*.log").Except(logs).Single();
