@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using BriraTor.CGCommon;
 using BriraTor.Crypto;
 using BriraTor.Registry;
 using BriraTor.ReportLib;
@@ -100,6 +101,9 @@ namespace BriraTor.Tests
         [Fact]
         public void KeepAliveIsAnsweredAndALostServerIsReported()
         {
+            var pingsGivenUp = new ManualResetEventSlim();
+            var logReader = new CGMsgHandler(StandIn.Context);
+            LogHandler.Subscribe(logReader, info => { if ((info as LogInfoMsg)?.Method == "handleKeepAlive") pingsGivenUp.Set(); });
             using (var server = new StandIn(pingSeconds: 1))
             {
                 server.Login("alice", "secret");
@@ -110,6 +114,10 @@ namespace BriraTor.Tests
                 for (int i = 0; i < 50 && StandIn.Context.Errors.Count == 0; i++)
                     Thread.Sleep(100);
                 Assert.Equal(14012, Assert.IsType<ReportException>(StandIn.Context.Errors.Single()).ErrorCode);
+                // The port's one-second ping outlives this server (the program connects once): once it has
+                // given up on the missed pings, it cannot drop a later test's connection.
+                Assert.True(pingsGivenUp.Wait(20000));
+                LogHandler.UnSubscribe(logReader);
             }
         }
     }

@@ -32,7 +32,8 @@ namespace BriraTor.Tests
         public static readonly RecordingContext Context = new RecordingContext();
         public readonly ReportServer.ReportServer Server;
 
-        public StandIn(int pingSeconds = 120)
+        /// <summary>The ping time the server hands the client; each connection's timer outlives it, so an hour by default.</summary>
+        public StandIn(int pingSeconds = 3600)
         {
             TestSetup.Init();
             Server = new ReportServer.ReportServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReportServer.data"));
