@@ -60,6 +60,7 @@ namespace BriraTor.ReportGui
 
             // Loads all design objects.
             InitializeComponent();
+            Title = ReportLanguage.WIN_TITLE_MAIN_TEXT;
 
             CurrentCrystalControlTabs = 0;
 
@@ -101,6 +102,7 @@ namespace BriraTor.ReportGui
             // Custom Select
             myCustomSelect = new CustomSelect();
             toolWindow1_1.Content = myCustomSelect;
+            toolWindow1_1.Title = ReportLanguage.WIN_TITLE_SELECT_TEXT;
 
             // Custom Filter
             myCustomFilter = new GuiControls.CustomFilter();
@@ -109,10 +111,12 @@ namespace BriraTor.ReportGui
             myCustomFilter.AddReportToTab = new GuiControls.CustomFilter.AddReportToTabDelegate(AddCrystalControlToTab);
             tabbedMdiHost.IsCloseButtonOnTab = true;
             toolWindow1_2.Content = myCustomFilter;
+            toolWindow1_2.Title = ReportLanguage.WSFILTER_TITLE_TEXT;
 
             // Custom Preview
             myCustomPreview = new CustomPreview();
             toolWindow2_1.Content = myCustomPreview;
+            toolWindow2_1.Title = ReportLanguage.WIN_TITLE_PREVIEW_TEXT;
 
             // Default workspace
             myDefaultWorkspace = new WorkspaceDefault();

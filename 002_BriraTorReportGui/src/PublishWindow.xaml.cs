@@ -33,6 +33,13 @@ namespace BriraTor.ReportGui
         public PublishWindow(Window w, TailoredReport report = null)
         {
             InitializeComponent();
+            Title = Properties.ReportLanguage.WIN_TITLE_PUBLISH_TEXT;
+            tabItemReports.Header = Properties.ReportLanguage.PUBLISH_TAB_REPORTS_TEXT;
+            rbStandard.Content = Properties.ReportLanguage.PUBLISH_CHK_STANDARD_TEXT;
+            rbTailored.Content = Properties.ReportLanguage.PUBLISH_CHK_TAILORED_TEXT;
+            tabItemFilters.Header = Properties.ReportLanguage.PUBLISH_TAB_FILTERS_TEXT;
+            dgPublishedReports.Columns[0].Header = Properties.ReportLanguage.PUBLISH_HDR_REPORT_TEXT;
+            dgPublishedFilters.Columns[0].Header = Properties.ReportLanguage.PUBLISH_HDR_FILTER_TEXT;
 
             // Remember parent windows
             parent = w;

@@ -25,6 +25,8 @@ namespace BriraTor.ReportGui
     public ScheduleLogWindow(Window w, ReportJob currentJob)
     {
       InitializeComponent();
+      cbFrom.Content = ReportLanguage.FROM_TEXT;
+      cbTo.Content = ReportLanguage.TO_TEXT;
       parent = w;
 
       List<string> list;

@@ -11,6 +11,7 @@ using System.Windows.Media;
 using BriraTor.CGCommon;
 using BriraTor.ReportLib;
 using BriraTor.ReportEngine;
+using BriraTor.ReportGui.Properties;
 
 namespace BriraTor.ReportGui.GuiControls
 {
@@ -85,6 +86,27 @@ namespace BriraTor.ReportGui.GuiControls
         public CustomFilter()
         {
             InitializeComponent();
+
+            txtTimePeriod.Text = ReportLanguage.TIME_PERIOD_TEXT;
+            btnEditTimePeriod.ToolTip = ReportLanguage.WSFILTER_CALENDAR_TOOLTIP_TEXT;
+            btnDeleteFilter.Content = ReportLanguage.WSFILTER_DELETE_FILTER_TEXT;
+            btnDeleteFilter.ToolTip = ReportLanguage.WSFILTER_DELETE_FILTER_TOOLTIP_TEXT;
+            txtOrgAreas.Content = ReportLanguage.ORGAREAS_SHORT_TEXT;
+            txtSubAreas.Content = ReportLanguage.SUBAREAS_TEXT;
+            txtComment.Content = ReportLanguage.COMMENT_TEXT;
+            txtLayoutType.Content = ReportLanguage.LAYOUT_TEXT;
+            btnResetFilter.Content = ReportLanguage.WSFILTER_RESET_FILTER_TEXT;
+            btnResetFilter.ToolTip = ReportLanguage.WSFILTER_CLEAR_FILTER_HINT;
+            btnScheduleReport.Content = ReportLanguage.WSFILTER_SCHEDULE_REPORT_TEXT;
+            btnScheduleReport.ToolTip = ReportLanguage.WSFILTER_SCHEDULE_HINT;
+            btnShowReport.Content = ReportLanguage.WSFILTER_SHOW_REPORT_TEXT;
+            btnShowReport.ToolTip = ReportLanguage.WSFILTER_SHOW_REPORT_HINT;
+            btnAddSubFilterParam.Content = ReportLanguage.ADD_TEXT;
+            btnAddSubFilterParam.ToolTip = ReportLanguage.WSFILTER_ADD_TERM_HINT;
+            btnSaveFilterAs.Content = ReportLanguage.WSFILTER_SAVE_FILTER_AS_TEXT;
+            btnSaveFilterAs.ToolTip = ReportLanguage.WSFILTER_SAVE_FILTER_AS_HINT;
+            btnSaveFilter.Content = ReportLanguage.WSFILTER_SAVE_FILTER_TEXT;
+            btnSaveFilter.ToolTip = ReportLanguage.WSFILTER_SAVE_FILTER_HINT;
 
             this.SizeChanged += new SizeChangedEventHandler(CustomFilter_SizeChanged);
             this.Loaded += new RoutedEventHandler(CustomFilter_Loaded);

@@ -43,6 +43,11 @@ namespace BriraTor.ReportGui.GuiControls {
 
         public CustomPreview() {
             this.InitializeComponent();
+            tbTimeUnit.Text = ReportLanguage.TIME_UNITS_TEXT;
+            tbMedia.Text = ReportLanguage.MEDIA_DIRECTIONS_TEXT;
+            cbCreator.Content = ReportLanguage.WSPREVIEW_CHANGE_HISTORY_TEXT;
+            gbCreator.Header = ReportLanguage.CREATED_BY_TEXT + " / " + ReportLanguage.CHANGED_BY_TEXT;
+            txtReportContents.Text = ReportLanguage.WSPREVIEW_CONTENTS_TEXT;
             DeselectReport();
             this.SizeChanged += new SizeChangedEventHandler(CustomPreview_SizeChanged);
         }

@@ -59,6 +59,7 @@ namespace BriraTor.ReportGui.GuiControls
             // place.
             System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             this.InitializeComponent();
+            this.Title = Properties.ReportLanguage.WSFILTER_DIALOG_PARAM_TITLE_TEXT;
 
             this.filterParam = fi;
             this.timePeriod = timePeriodArg;

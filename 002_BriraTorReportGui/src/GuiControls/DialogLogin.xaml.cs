@@ -39,6 +39,7 @@ namespace BriraTor.ReportGui.GuiControls
         {
             LogHandler.LogDebug(this, "DialogLogin", "Create DialogLogin (constructor)");
             InitializeComponent();
+            this.Title = ReportGui.Properties.ReportLanguage.WIN_TITLE_MAIN_TEXT;
 
             //if Connection information is passed in by command line, then validate connection address provided
             //; otherwise use defaultConnection

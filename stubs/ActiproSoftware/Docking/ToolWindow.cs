@@ -1,5 +1,6 @@
 // Stand-in for the Actipro WPF controls: ToolWindowContainer holds tool windows; a ToolWindow shows its
-// content, AutoHide() hides it (and its container when nothing in it is left shown), Dock() shows it again.
+// title and content (as a group box), AutoHide() hides it (and its container when nothing in it is left
+// shown), Dock() shows it again.
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -20,8 +21,14 @@ namespace ActiproSoftware.Windows.Controls.Docking
         }
     }
 
-    public class ToolWindow : ContentControl
+    public class ToolWindow : GroupBox
     {
+        public string Title
+        {
+            get { return (string)Header; }
+            set { Header = value; }
+        }
+
         public void AutoHide()
         {
             Show(false);
