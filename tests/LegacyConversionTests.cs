@@ -62,7 +62,7 @@ namespace BriraTor.Tests
                 Assert.Equal("subarea_gui_description", report.Groupings.Single().DbName);
                 Assert.Equal(new[] { "Offered", "Answered" }, report.Formulas.Select(f => f.GuiDescription));
                 CustomReport.FileName = Path.Combine(Data, "legacy_queue.ftr");
-                Assert.Equal(CustomReport.ParseReturnStatus.notAReport, Assert.Throws<CustomReport.ParseException>(() => CustomReport.Parse()).ReturnStatus);
+                Assert.Equal(CustomReport.ParseReturnStatus.notACustomReport, Assert.Throws<CustomReport.ParseException>(() => CustomReport.Parse()).ReturnStatus);
             }
         }
     }

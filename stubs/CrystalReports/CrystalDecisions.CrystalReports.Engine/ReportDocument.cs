@@ -12,12 +12,16 @@
 //     <FieldObject name="Heading11" />
 //     <PictureObject name="PictureGlobal" />
 //   </Report>
-// Setting FileName loads the file; a file that is not such a layout throws.
+// Setting FileName loads the file; a file that is not such a layout loads as an empty document.
+// Export in the CrystalReport format writes the document as such a layout, with what the code set
+// on it, and its rows in a <Data> element (the data set's XML with its schema); loading that file
+// gives the rows back, as a saved report carries its data.
 using System;
 using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 
 using CrystalDecisions.Shared;
@@ -46,12 +50,17 @@ namespace CrystalDecisions.CrystalReports.Engine
     public string FileName {
       get { return fileName; }
       set {
-        XElement root = XDocument.Load(value).Root;
-        if(root.Name.LocalName != "Report") {
-          throw new InvalidDataException(value + " is not a report layout");
+        XElement root = null;
+        try {
+          root = XDocument.Load(value).Root;
+        }
+        catch(XmlException) {
         }
         Clear();
         fileName = value;
+        if(root == null || root.Name.LocalName != "Report") {
+          return;
+        }
         SummaryInfo.ReportTitle = (string)root.Attribute("title");
         foreach(XElement e in root.Elements()) {
           string name = (string)e.Attribute("name");
@@ -77,6 +86,10 @@ namespace CrystalDecisions.CrystalReports.Engine
               break;
             case "PictureObject":
               ReportDefinition.ReportObjects.Add(new PictureObject(name));
+              break;
+            case "Data":
+              dataSource = new DataSet();
+              dataSource.ReadXml(e.Elements().First().CreateReader(), XmlReadMode.ReadSchema);
               break;
           }
         }
@@ -117,14 +130,19 @@ namespace CrystalDecisions.CrystalReports.Engine
     }
 
     /// <summary>
-    /// Writes the data source to the destination file as plain text, whatever the format: per
-    /// table a line of column names, then one line per row, values separated by tabs.
+    /// Writes the document to the destination file: in the CrystalReport format as a layout with
+    /// its rows, in any other format the data source as plain text: per table a line of column
+    /// names, then one line per row, values separated by tabs.
     /// </summary>
     public void Export(ExportOptions options) {
       DiskFileDestinationOptions destination = options.ExportDestinationOptions as DiskFileDestinationOptions;
       if(options.ExportDestinationType != ExportDestinationType.DiskFile || destination == null ||
          string.IsNullOrEmpty(destination.DiskFileName)) {
         throw new InvalidOperationException("No export file given");
+      }
+      if(options.ExportFormatType == ExportFormatType.CrystalReport) {
+        Layout().Save(destination.DiskFileName);
+        return;
       }
       using(StreamWriter writer = new StreamWriter(destination.DiskFileName)) {
         if(dataSource == null) {
@@ -137,6 +155,30 @@ namespace CrystalDecisions.CrystalReports.Engine
           }
         }
       }
+    }
+
+    /// <summary>
+    /// The document in the layout format that FileName reads, with the rows of its data source.
+    /// </summary>
+    private XElement Layout() {
+      XElement data = null;
+      if(dataSource != null) {
+        data = new XElement("Data");
+        using(XmlWriter writer = data.CreateWriter()) {
+          dataSource.WriteXml(writer, XmlWriteMode.WriteSchema);
+        }
+      }
+      return new XElement("Report",
+        SummaryInfo.ReportTitle == null ? null : new XAttribute("title", SummaryInfo.ReportTitle),
+        Database.Tables.Select(t => new XElement("Table", new XAttribute("name", t.Name))),
+        DataDefinition.FormulaFields.Select(f => new XElement("Formula", new XAttribute("name", f.Name), f.Text)),
+        DataDefinition.Groups.Select(g => new XElement("Group", new XAttribute("field", g.ConditionField.Name))),
+        ReportDefinition.Sections.Select(s => new XElement("Section", new XAttribute("name", s.Name),
+          new XAttribute("suppress", s.SectionFormat.EnableSuppress), new XAttribute("newPageAfter", s.SectionFormat.EnableNewPageAfter))),
+        ReportDefinition.Areas.Select(a => new XElement("Area", new XAttribute("name", a.Name),
+          new XAttribute("hideForDrillDown", a.AreaFormat.EnableHideForDrillDown))),
+        ReportDefinition.ReportObjects.Select(o => new XElement(o.Kind.ToString(), new XAttribute("name", o.Name))),
+        data);
     }
 
     public void Close() {
