@@ -71,7 +71,7 @@ namespace BriraTor.Tests
                 server.Login("alice", "secret");
                 var subArea = DbPort.DbCache.AllTerms.Single(t => t.DbName == "subarea_gui_description");
                 var period = new AbsoluteTimePeriod(DatabaseCache.TimeUnits.Day, "20260105");
-                Assert.Equal(new[] { "Sales North", "Sales South" }, subArea.FilterGetValueSet(new System.Collections.Generic.List<string> { "sales" }, null, period, "now").OrderBy(v => v));
+                Assert.Equal(new[] { "Sales North", "Sales South" }, subArea.FilterGetValueSet(new System.Collections.Generic.List<string> { "Sales" }, null, period, "now").OrderBy(v => v));
                 Assert.Contains("First line", subArea.FilterGetValueSet(null, null, period, "ever"));
                 var day = DbPort.DbCache.AllTerms.Single(t => t.DbName == "calls_offered");
                 Assert.ThrowsAny<System.Exception>(() => day.FilterGetValueSet(null, null, period, "now"));

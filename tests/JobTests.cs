@@ -94,7 +94,7 @@ namespace BriraTor.Tests
                 Assert.Contains("carol", owners);
                 Assert.DoesNotContain("bob", owners);
 
-                var day = DbPort.ReportJobLogGet("", new DateTime(2026, 1, 9), new DateTime(2026, 1, 9, 23, 59, 59));
+                var day = DbPort.ReportJobLogGet("", new DateTime(2026, 1, 9), new DateTime(2026, 1, 9));
                 Assert.Equal(5, day.Count);
                 Assert.Equal(JobLogEventType.serviceStart, day.OrderBy(i => i.EventTime).First().EventType);
                 var one = DbPort.ReportJobLogGet("Agent workbook mail", null, null);

@@ -331,7 +331,8 @@ namespace BriraTor.ReportServer
             ["ReportFilterGet"] = (s, c) => c.Rows.AddRange(s.Db.Get("filters").Rows.Where(r => s.Visible(c, r, "filter_type", "personal"))),
             ["ReportFavoriteGetByCurrent"] = (s, c) => c.Rows.AddRange(s.Db.Select("favorites", "user_name", c.User).Select(r => Pick(r, "report_id"))),
             ["ReportLatestGetByCurrent"] = (s, c) => c.Rows.AddRange(s.Db.Select("latest", "user_name", c.User).Select(r => Pick(r, "report_id"))),
-            ["RptSrvJobGet"] = (s, c) => c.Rows.AddRange(s.Db.Get("jobs").Rows),
+            ["RptSrvJobGet"] = (s, c) => c.Rows.AddRange(s.Db.Get("jobs").Rows.Where(j => s.Db.First("std_reports", "report_id", j["report_id"]) != null
+                || s.Db.Select("tailored_reports", "report_id", j["report_id"]).Any(r => s.Visible(c, r, "global", "0")))),
             ["ReportXmlSchemaGet"] = (s, c) => c.Rows.Add(new Row { ["xml_schema"] = XmlSchema(s.Db.Get("terms").Rows) }),
 
             // ---- on demand ----
@@ -396,9 +397,9 @@ namespace BriraTor.ReportServer
             {
                 Check(c.P[2] == "now" || c.P[2] == "ever", "filterModeNotSupported");
                 Check(s.Db.First("terms", "term_name", c.P[3]) != null, "termDoesNotExist");
-                var org = c.P[0] == "" ? null : s.Db.First("orgareas", "orgarea_name", c.P[0]);
+                var org = c.P[0] == "" ? null : s.Db.First("orgareas", "gui_description", c.P[0]);
                 Check(c.P[0] == "" || org != null, "orgAreaDoesNotExist");
-                var sub = c.P[1] == "" ? null : s.Db.First("subareas", "subarea_name", c.P[1]);
+                var sub = c.P[1] == "" ? null : s.Db.First("subareas", "gui_description", c.P[1]);
                 Check(c.P[1] == "" || sub != null, "subAreaDoesNotExist");
                 var since = c.P[2] == "now" ? s.Db.Get("stats").Rows.Select(r => r["date"]).DefaultIfEmpty("").Max() : "";
                 var values = s.Db.Get("stats").Rows.Where(r => (org == null || r["org_gui_description"] == org["gui_description"])
@@ -439,7 +440,7 @@ namespace BriraTor.ReportServer
                 s.Db.Update(j, new Row { ["manual_start_pending"] = "1" }, c.Undo);
             },
 
-            // ---- first commit: filters and jobs ----
+            // ---- named filters and jobs (NamedFilter and ReportJob call these by name) ----
             ["ReportFilterAdd3"] = (s, c) =>
             {
                 Check(c.P[2] == "personal" || c.P[2] == "global", "filterTypeNotSupported");
@@ -486,6 +487,7 @@ namespace BriraTor.ReportServer
                 var row = s.JobValues(c, 1, c.P[0]);
                 var owner = s.Db.First("users", "user_name", c.P.Count > 34 ? c.P[34] : "") ?? s.Db.First("users", "user_name", j["creator_agent_name"]) ?? new Row();
                 row["creator_agent_name"] = owner["user_name"]; row["creator_first_name"] = owner["first_name"]; row["creator_last_name"] = owner["last_name"];
+                row["agent_orgarea_name"] = owner["orgarea_name"]; row["agent_orgarea_gui_desc"] = (s.Db.First("orgareas", "orgarea_name", owner["orgarea_name"]) ?? new Row())["gui_description"];
                 row["last_changed_agent_name"] = c.User; row["last_changed_first_name"] = c.S.User["first_name"]; row["last_changed_last_name"] = c.S.User["last_name"];
                 row["last_changed_time"] = Now;
                 s.Db.Update(j, row, c.Undo);

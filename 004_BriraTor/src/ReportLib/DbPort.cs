@@ -14,7 +14,7 @@
  *   Filter.ToValueStringOrgArea = the values string holding only the org_gui_description term.
  * Binary layouts (.rpt bytes) travel as one literal in base64: column layout_object.
  *
- * -- first commit (server.md 4.1) --
+ * -- built by name in ReportUser, ParamList, ReportAdminLog, NamedFilter, ReportJob, CrystalControl, ReportExcel --
  * ReportVerifyUser2      [L minVersion "11.0.0.0"]                      -> status only (5/62/63)
  * AgentGetByCurrent      []                                             -> first_name,last_name,orgarea_name
  * ParamGetByAppCurrent   [L "report"]                                   -> param_name,param_value
@@ -22,9 +22,9 @@
  * ReportFilterAdd3       [L gui,L info,L filter_type,L s0..s7,L intervals] out Id INT
  * ReportFilterChange3    [N id,L gui,L info,L s0..s7,L intervals]
  * ReportFilterDel        [N id]
- * RptSrvJobAdd3          [33 params, server.md 4.1] out Id INT, agent_orgarea_gui_desc
+ * RptSrvJobAdd3          [33 params, in ReportJob.AddToDb's order] out Id INT, agent_orgarea_gui_desc
  *                        (param 4 = filter id, 0 = none/inline; 5-12 inline values, 13 intervals)
- * RptSrvJobChange3       [N id, the 33 of Add3, L creator_agent_name]
+ * RptSrvJobChange3       [N id, the 33 of Add3, L creator_agent_name] = owner, whose org area the job takes
  * RptSrvJobDel           [N id]
  * StatRptDispatcherI     [L spName,L period,L orgArea,L areaList,L errandList,L language] splitFlatList
  *
@@ -59,8 +59,9 @@
  *                                 create_time,last_changed_time,published,published_areas,
  *                                 filter_values,filter_intervals
  * ReportFavoriteGetByCurrent   -> report_id            ReportLatestGetByCurrent -> report_id (newest first)
- * RptSrvJobGet                 -> the ReportJob columns (server.md 4.4) + report_id,filter_id (0 = none
- *                                 or inline),filter_values,filter_intervals    (also GetReportJobs)
+ * RptSrvJobGet                 -> the columns ReportJob(KeyValueList) reads + report_id,filter_id (0 = none
+ *                                 or inline),filter_values,filter_intervals    (also GetReportJobs);
+ *                                 the jobs whose report the user sees
  * ReportXmlSchemaGet           -> xml_schema  (the StatRptDispatcher XML schema text)
  *
  * -- on demand --
@@ -74,12 +75,12 @@
  * ReportTailoredFormulaAdd     [N report_id,N formula_no,L gui,L formula_type,L format_name,
  *                               L data,L group,L totaling]   (after Add/Change, one per formula, tx)
  * ReportFavoriteSave           [L report-id list]          ReportLatestSave [L report-id list]
- * ReportFilterGetValueSet      [L orgarea,L subarea,L filterMode now/ever,L term_name] -> value
+ * ReportFilterGetValueSet      [L orgarea,L subarea (GUI names),L filterMode now/ever,L term_name] -> value
  * ReportPublicationAdd / Del   [N report_id,L orgarea_name] tx
  * ReportFilterPublicationAdd / Del [N filter_id,L orgarea_name] tx
  * ReportJobGetValidOwners      [N job_id,L org values string] -> user_name,first_name,last_name,
  *                                 orgarea_name,orgarea_gui_desc
- * ReportJobLogGet              [L job gui name ("" = all),L from,L to ("" = open)] -> event_type,
+ * ReportJobLogGet              [L job gui name ("" = all),L from,L to day 23:59:59 ("" = open)] -> event_type,
  *                                 event_time,event_text,job_gui_description,creator_agent_name,last_run_ok
  * ReportLegacyGetStoredProcColumns [L spName] -> the ReportTermGet columns, in column order
  * RptSrvJobEnableSchedule      [N job_id,N enabled,L next start or ""]
@@ -193,14 +194,15 @@ namespace BriraTor.ReportLib
         }
 
         /// <summary>
-        /// Log rows of one job ("" = all) between two times; a null time leaves that end open.
+        /// Log rows of one job ("" = all) from a time up to the end of the To day (the day is
+        /// included whole, as the log window gives it as 00:00:00); a null time leaves that end open.
         /// </summary>
         public static List<ReportJobLogItem> ReportJobLogGet(string jobName, DateTime? from, DateTime? to)
         {
             CallSpMsg spc = new CallSpMsg("ReportJobLogGet");
             spc.Params.Add(new Literal(jobName));
             spc.Params.Add(new Literal(from.HasValue ? CGDateTime.DateTimeToDbDateTime(from.Value) : ""));
-            spc.Params.Add(new Literal(to.HasValue ? CGDateTime.DateTimeToDbDateTime(to.Value) : ""));
+            spc.Params.Add(new Literal(to.HasValue ? CGDateTime.DateTimeToDbDateTime(to.Value.Date.AddDays(1).AddSeconds(-1)) : ""));
             List<ReportJobLogItem> result = new List<ReportJobLogItem>();
             foreach (KeyValueList row in GetDataSet(spc))
             {
