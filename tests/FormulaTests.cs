@@ -64,5 +64,22 @@ namespace BriraTor.Tests
             Assert.Throws<FormulaParserException>(() => Formula("{Queue} + {Answered}"));
             Assert.Throws<FormulaParserException>(() => Formula("{Answered} + 2"));
         }
+
+        [Fact]
+        public void AnEditedAdvancedFormulaIsNoLongerValidated()
+        {
+            var formula = new TailoredReportComplexFormula("Answer rate", "{answered} / {offered}", "Sum({answered})", "Sum({offered})", Collection());
+            // WorkspaceCreate shows the formula by setting its own texts back: that keeps the last check.
+            formula.ExternalDataFormula = formula.ExternalDataFormula;
+            Assert.True(formula.ValidatedOk);
+            formula.ExternalDataFormula = "{Answered} / (";
+            Assert.False(formula.ValidatedOk);
+            formula.ValidatedOk = true;
+            formula.ExternalGroupFormula = "Sum({Offered})";
+            Assert.False(formula.ValidatedOk);
+            formula.ValidatedOk = true;
+            formula.ExternalTotalingFormula = "Sum({Answered})";
+            Assert.False(formula.ValidatedOk);
+        }
     }
 }

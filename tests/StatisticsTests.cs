@@ -4,6 +4,7 @@ using System.Linq;
 using BriraTor.InformantAPI;
 using BriraTor.ReportLib;
 using BriraTor.ReportProtocol;
+using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Xunit;
@@ -68,6 +69,7 @@ namespace BriraTor.Tests
 
                 using (var doc = SpreadsheetDocument.Open(file, false))
                 {
+                    Assert.Equal(SpreadsheetDocumentType.Workbook, doc.DocumentType);
                     var sheets = doc.WorkbookPart.Workbook.Descendants<Sheet>().ToDictionary(s => s.Name.Value, s => (WorksheetPart)doc.WorkbookPart.GetPartById(s.Id));
                     var front = sheets["Report"];
                     Assert.Equal("Agent workbook", Cell(doc, front, "A1"));
@@ -80,6 +82,11 @@ namespace BriraTor.Tests
                     // Calls answered of all rows: 3+6+9+12 on the 5th, 8+11+3+6 on the 6th.
                     Assert.Equal(58, rows.Skip(2).Sum(r => int.Parse(Cell(doc, data, "C" + r.RowIndex.Value))));
                 }
+
+                // A job writes its Excel file as .xlsm (JobExecution).
+                ReportExcel.CreateExcelReport(report, parameters, Path.ChangeExtension(file, ".xlsm"));
+                using (var doc = SpreadsheetDocument.Open(Path.ChangeExtension(file, ".xlsm"), false))
+                    Assert.Equal(SpreadsheetDocumentType.MacroEnabledWorkbook, doc.DocumentType);
 
                 parameters.TimePeriod = new AbsoluteTimePeriod(day, "20250105");
                 var none = Assert.Throws<ReportExcelException>(() => ReportExcel.CreateExcelReport(report, parameters, file + ".none"));

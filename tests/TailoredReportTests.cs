@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using BriraTor.ReportLib;
 using Xunit;
@@ -39,6 +40,10 @@ namespace BriraTor.Tests
                 copy.GuiName = "Copy of offered";
                 copy.SaveToDb();
                 Assert.NotEqual(saved.Id, copy.Id);
+                var builtinCopy = DbPort.DbCache.AllTailoredReports.GetByDBName("12").Copy();
+                builtinCopy.GuiName = "My queue month";
+                builtinCopy.SaveToDb();
+                Assert.False(DbPort.DbCache.AllTailoredReports.GetByDBName(builtinCopy.DbName).Builtin);
 
                 var changed = saved.Clone();
                 changed.GuiName = "Offered and answered";
@@ -55,6 +60,20 @@ namespace BriraTor.Tests
                 Assert.Null(DbPort.DbCache.AllTailoredReports.GetByDBName(report.DbName));
                 Assert.Null(Reload(server, report.Id));
                 Assert.NotNull(Reload(server, copy.Id));
+            }
+        }
+
+        [Fact]
+        public void ImportTakesAnExportedReportAndRefusesAnUnknownLayout()
+        {
+            using (var server = new StandIn())
+            {
+                server.Login("alice", "secret");
+                var file = Path.Combine(Path.GetTempPath(), "BriraTorImportTest.xml");
+                DbPort.DbCache.AllTailoredReports.GetByDBName("10").Export(file);
+                Assert.Equal("A4 landscape", TailoredReport.Import(file).Layout.GuiName);
+                File.WriteAllText(file, File.ReadAllText(file).Replace("A4 landscape", "Letter"));
+                Assert.Contains("Letter", Assert.Throws<ReportException>(() => TailoredReport.Import(file)).Message);
             }
         }
 

@@ -561,7 +561,7 @@ namespace BriraTor.ReportGui.GuiControls
                 // Only a StoredProcedureException is caught here. On success the collection entry
                 // takes the new name and is marked complete.
                 currentReport.SaveToDb(null);
-                currentRptStatColl.GuiName = currentReport.GuiName;
+                currentRptStatColl.GuiName = currentRptStatColl.FullGuiName = currentReport.GuiName;
                 currentRptStatColl.Complete = true;
                 buttonChange.IsEnabled = false;
                 mainWindow.myCustomFilter.UpdateShowReportButton();

@@ -6,6 +6,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
 using BriraTor.CGCommon;
 using BriraTor.InformantAPI;
 using BriraTor.ReportProtocol;
@@ -64,6 +66,10 @@ namespace BriraTor.ReportLib
             {
                 File.WriteAllBytes(fileName, unit.LayoutObject);
                 ReportOpenXML.InsertStatCollectionData(fileName, data, report, rparams);
+                // A job names its Excel file .xlsm, which Excel opens only as a macro-enabled workbook.
+                if (Path.GetExtension(fileName) == ".xlsm")
+                    using (SpreadsheetDocument doc = SpreadsheetDocument.Open(fileName, true))
+                        doc.ChangeDocumentType(SpreadsheetDocumentType.MacroEnabledWorkbook);
             }
             catch (Exception e)
             {

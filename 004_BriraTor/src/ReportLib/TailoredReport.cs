@@ -132,13 +132,14 @@ namespace BriraTor.ReportLib
         }
 
         /// <summary>
-        /// An unsaved duplicate: Id 0 and no Original, so it saves as new.
+        /// An unsaved duplicate: Id 0, no Original and not built-in, so it saves as new.
         /// </summary>
         public TailoredReport Copy()
         {
             TailoredReport tr = Clone();
             tr.Id = 0;
             tr.Original = null;
+            tr.Builtin = false;
             return tr;
         }
 
@@ -384,6 +385,8 @@ namespace BriraTor.ReportLib
             tr.TimeUnit = DatabaseCache.TimeUnits.Get((string)root.Attribute("timeUnit"));
             string layoutName = (string)root.Attribute("layout");
             tr.Layout = DbPort.DbCache.AllTailoredLayouts.Find(l => l.GuiName == layoutName);
+            if (tr.Layout == null)
+                throw new ReportException("TailoredReport", "Import", "Unknown layout " + layoutName);
             tr.Media = DatabaseCache.ParseMediaList((string)root.Attribute("media") ?? "");
             foreach (string name in DatabaseCache.SplitList((string)root.Attribute("groupings") ?? ""))
             {

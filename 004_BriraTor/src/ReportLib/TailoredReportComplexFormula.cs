@@ -37,19 +37,19 @@ namespace BriraTor.ReportLib
         public string ExternalDataFormula
         {
             get { return tokenizedDataFormula.ExternalRepresentation; }
-            set { tokenizedDataFormula = new ComplexFormulaTokenizer(value, FormulaRepresentation.External, collection.Terms); }
+            set { if (value != ExternalDataFormula) ValidatedOk = false; tokenizedDataFormula = new ComplexFormulaTokenizer(value, FormulaRepresentation.External, collection.Terms); }
         }
 
         public string ExternalGroupFormula
         {
             get { return tokenizedGroupFormula.ExternalRepresentation; }
-            set { tokenizedGroupFormula = new ComplexFormulaTokenizer(value, FormulaRepresentation.External, collection.Terms); }
+            set { if (value != ExternalGroupFormula) ValidatedOk = false; tokenizedGroupFormula = new ComplexFormulaTokenizer(value, FormulaRepresentation.External, collection.Terms); }
         }
 
         public string ExternalTotalingFormula
         {
             get { return tokenizedTotalingFormula.ExternalRepresentation; }
-            set { tokenizedTotalingFormula = new ComplexFormulaTokenizer(value, FormulaRepresentation.External, collection.Terms); }
+            set { if (value != ExternalTotalingFormula) ValidatedOk = false; tokenizedTotalingFormula = new ComplexFormulaTokenizer(value, FormulaRepresentation.External, collection.Terms); }
         }
 
         public bool DataFormulaCorrect { get; set; }
