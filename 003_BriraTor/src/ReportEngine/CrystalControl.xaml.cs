@@ -547,8 +547,7 @@ namespace BriraTor.ReportEngine
         {
             string fieldText = "";
             // The length is clamped to MaxFilterStringLength, but the second assignment below
-            // overwrites that text with the whole value. No quote escaping is done, so a value
-            // containing a double quote ends the literal early.
+            // overwrites that text with the whole value. A double quote in the value is doubled.
             int textLength = fieldValue == null ? 0 : fieldValue.Length;
             if (textLength > this.MaxFilterStringLength)
             {
@@ -563,7 +562,7 @@ namespace BriraTor.ReportEngine
 
             if (fieldValue != null)
             {
-                fieldText = "\"" + fieldValue + "\"";
+                fieldText = "\"" + fieldValue.Replace("\"", "\"\"") + "\"";
             }
 
             return fieldText;
@@ -793,15 +792,15 @@ namespace BriraTor.ReportEngine
 
                                     argumentString.Append(buf.ToString());
                                     
-                                    // Only string terms are quoted in the "in [...]" list, so
-                                    // numeric and boolean values must already be valid formula
-                                    // literals.
+                                    // Only string terms are quoted in the "in [...]" list, with
+                                    // their double quotes doubled, so numeric and boolean values
+                                    // must already be valid formula literals.
                                     bool addQuote = ft.Term.TermDatatype == TermDataType.StringTerm;
                                     if (addQuote)
                                     {
                                         filterTermString.Append("\"");
                                     }
-                                    filterTermString.Append(filterValue);
+                                    filterTermString.Append(addQuote ? filterValue.Replace("\"", "\"\"") : filterValue);
                                     if (addQuote)
                                     {
                                         filterTermString.Append("\"");
@@ -817,13 +816,6 @@ namespace BriraTor.ReportEngine
                             if (ft.Term.TermDatatype == TermDataType.IntegerTerm || ft.Term.TermDatatype == TermDataType.RealTerm)
                             {
                                 firstTermValue = false;
-                                // Interval terms add their own " AND " here, and the joining code
-                                // below adds another one when first is set. A second filter term
-                                // can therefore produce "AND  AND" in the selection formula.
-                                if (first)
-                                {
-                                    filterTermString.Append(" AND ");
-                                }
                                 filterTermString.Append("((");
                                 filterTermString.Append(CrystalTermString(ft.Term));
                                 if (ft.Include)
@@ -865,7 +857,6 @@ namespace BriraTor.ReportEngine
                                     }
                                 }
                                 filterTermString.Append("))");
-                                first = true;
                             }
                         }
 
@@ -893,9 +884,12 @@ namespace BriraTor.ReportEngine
                             }
                             else
                             {
-                                // This assumes the org filter is a values term with at least one
-                                // value. An interval term or an empty list would fail here.
-                                this.OrgAreaParamValue = (filterTerm as FilterValuesTerm).FilterValues[0];
+                                // Only a values term with at least one value names the org area.
+                                var orgValues = filterTerm as FilterValuesTerm;
+                                if (orgValues != null && orgValues.FilterValues.Count > 0)
+                                {
+                                    this.OrgAreaParamValue = orgValues.FilterValues[0];
+                                }
                             }
                         }
                         // For org-area reports, subareas are filtered by formula only, because the
@@ -1342,9 +1336,9 @@ namespace BriraTor.ReportEngine
                 {
                     result = formulaFieldDefinition.Check(ref errorText);
                 }
-                catch
+                catch (Exception ex)
                 {
-                    return false;
+                    errorText = ex.Message;
                 }
             }
 
