@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using BriraTor.ReportLib;
+using BriraTor.ReportGui.GuiControls;
 using Xunit;
 
 namespace BriraTor.Tests
@@ -53,6 +54,13 @@ namespace BriraTor.Tests
                 Assert.Null(DbPort.DbCache.AllJobs.GetByDBName(job.DbName));
                 Assert.Null(Reload(server, job.Id));
             }
+        }
+
+        [Fact]
+        public void RecipientAddressesMayHoldUnderscoresAndPlusSigns()
+        {
+            // As the schedule workspace checks an e-mail job's recipients before saving.
+            Assert.True(EmailRecipients.IsValidEmailAddressList("first_last@example.com; queue+daily@example.se"));
         }
 
         [Fact]

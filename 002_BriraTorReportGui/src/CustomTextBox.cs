@@ -72,9 +72,8 @@ namespace BriraTor.ReportGui
                 return false;
             }
 
-            // Only the first encoded byte reaches the delegate here, while IsValidString passes
-            // every byte.
-            if (!isValidCharDelegate(bytes[0]))
+            // Every encoded byte reaches the delegate, as in IsValidString.
+            if (!bytes.All(b => isValidCharDelegate(b)))
             {
                 return false;
             }

@@ -14,7 +14,7 @@ namespace BriraTor.ReportGui
             var sorted = collection.OrderBy(x => x).ToList();
 
             for (int i = 0; i < sorted.Count(); i++)
-                collection.Move(collection.IndexOf(sorted[i]), i);
+                collection.Move(Array.IndexOf(collection.ToArray(), sorted[i], i), i);
         }
     }
 }

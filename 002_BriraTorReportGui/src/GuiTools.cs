@@ -176,9 +176,9 @@ namespace BriraTor.ReportGui
             System.Text.StringBuilder sb = new StringBuilder(); 
             foreach (string s in strList)
                 sb.Append(s).Append(delimiter);
-            // TrimEnd takes a set of characters, not a suffix. With ", " it also strips trailing
-            // commas or spaces that belong to the last item.
-            return sb.ToString().TrimEnd(delimiter.ToArray());
+            // Only the one delimiter after the last item is cut off; the items keep their own
+            // trailing characters.
+            return sb.ToString(0, Math.Max(0, sb.Length - delimiter.Length));
         }
 
         /// <summary>

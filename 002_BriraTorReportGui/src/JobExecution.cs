@@ -180,9 +180,10 @@ public static class JobExecution
                 {                    
                     MailMessage mail = new MailMessage();
                     mail.From = new MailAddress(DbCache.GlobalParams["reportEmailFromAddress"]);
-                    // Addresses are separated by ';'. An empty entry, such as from a trailing ';',
-                    // makes To.Add throw, and the whole job fails with 24014.
-                    String[] addresses = emailTo.Split(';');
+                    // Addresses are separated by ';'. Empty entries, such as from a trailing or a
+                    // doubled ';', are skipped; any other address that To.Add refuses fails the
+                    // whole job with 24014.
+                    String[] addresses = emailTo.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (String address in addresses)
                     {
                         try
@@ -262,7 +263,11 @@ public static class JobExecution
                         LogHandler.Log("JobExecution", "RunJob", "Send mail error [message, exception]", LogLevel.Error, new List<object>() { e.Message, e });
                         throw new ReportEngineException("JobExecution", "RunJob", 24017);
                     }
-                    mail.Dispose();
+                    finally
+                    {
+                        // Releases the attachment's file stream, whether or not the send worked.
+                        mail.Dispose();
+                    }
                     // The file is removed only after a successful send; any failure above leaves
                     // it in the folder.
                     File.Delete(fullFileName);

@@ -106,9 +106,9 @@ namespace BriraTor.ReportGui
         private void buttonUp_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             SelectAllTextBox tb = GetTextBoxWithFocus();
-            // An empty box is refilled from Number first; Convert.ToInt32 would throw on an empty
-            // string.
-            if (tb.Text == String.Empty)
+            // A box that holds no int (empty, a shifted digit's symbol, a number past the int
+            // range) is refilled from Number first; Convert.ToInt32 would throw on it.
+            if (!int.TryParse(tb.Text, out _))
             {
                 tb.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
             }
@@ -125,7 +125,7 @@ namespace BriraTor.ReportGui
         private void buttonDown_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             SelectAllTextBox tb = GetTextBoxWithFocus();
-            if (tb.Text == String.Empty)
+            if (!int.TryParse(tb.Text, out _))
             {
                 tb.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
             }

@@ -100,7 +100,7 @@ namespace BriraTor.ReportGui
             if (mode == TimePickerMode.HoursMinutesSeconds)
             {
                 secondsSeparatorColumn.Width = new GridLength(5);
-                secondsColumn.Width = new GridLength(0, GridUnitType.Star);
+                secondsColumn.Width = new GridLength(1, GridUnitType.Star);
                 secondsSeparator.Visibility = Visibility.Visible;
                 secondsTextBox.Visibility = Visibility.Visible;
 
@@ -158,9 +158,9 @@ namespace BriraTor.ReportGui
 
             CheckInput(activeTextBox);
 
-            // An emptied box is refilled from the bound value, because converting empty text to a
-            // number throws.
-            if (activeTextBox.Text == String.Empty)
+            // A box that holds no Int16 (emptied, a shifted digit's symbol, a number past the
+            // range) is refilled from the bound value, because converting its text throws.
+            if (!short.TryParse(activeTextBox.Text, out _))
             {
                 activeTextBox.GetBindingExpression(SelectAllTextBox.TextProperty).UpdateTarget();
             }
@@ -179,7 +179,7 @@ namespace BriraTor.ReportGui
 
             CheckInput(activeTextBox);
 
-            if (activeTextBox.Text == String.Empty)
+            if (!short.TryParse(activeTextBox.Text, out _))
             {
                 activeTextBox.GetBindingExpression(SelectAllTextBox.TextProperty).UpdateTarget();
             }

@@ -369,7 +369,7 @@ namespace BriraTor.ReportGui.GuiControls
             // This is true for reports that are not org-area reports. For those, an org area
             // selection is required.
             isValidOrgAreas = !currentIsOrgAreaReport;
-            if (isValidOrgAreas && currentOrgAreas.HasValue == false) return false;
+            if (isValidOrgAreas && (currentOrgAreas == null || currentOrgAreas.HasValue == false)) return false;
 
             return true;
         }
@@ -406,6 +406,7 @@ namespace BriraTor.ReportGui.GuiControls
         /// </summary>
         private bool EditOrgAreas()
         {
+            if (currentOrgAreas == null) return false;
             int currentOrgAreasCount1 = GetCurrentOrgAreas().Count();
             bool res = currentOrgAreas.Edit(MakeTimePeriod(), GetCurrentOrgAreas(), GetCurrentSubAreas());
             if (res)
@@ -548,8 +549,9 @@ namespace BriraTor.ReportGui.GuiControls
             {
                 currentAllTerms = null;
             }
-            // Sub areas are cleared so a report without a sub area term keeps none from the
+            // Org and sub areas are cleared so a report without such a term keeps none from the
             // previous report.
+            currentOrgAreas = null;
             currentSubAreas = null;
 
             foreach (Term term in currentAllTerms)
@@ -594,7 +596,7 @@ namespace BriraTor.ReportGui.GuiControls
                 {
                     // Sub areas are restored only for reports that are not org-area reports, and
                     // only when the org area text matches the one they were chosen under.
-                    if (!currentIsOrgAreaReport && lastOrgAreasForSubAreaRpt.ShortValue == currentOrgAreas.ShortValue)
+                    if (!currentIsOrgAreaReport && lastOrgAreasForSubAreaRpt != null && currentOrgAreas != null && lastOrgAreasForSubAreaRpt.ShortValue == currentOrgAreas.ShortValue)
                     {
                         currentSubAreas.FilterValuesTerm = lastSubAreas.FilterValuesTerm;
                         currentSubAreas.Update();
@@ -679,7 +681,7 @@ namespace BriraTor.ReportGui.GuiControls
             List<string> subAreaNames = null;
             if (currentSubAreas != null)
                 subAreaNames = currentSubAreas.SubAreaNames;
-            bool res = fp.Edit(MakeTimePeriod(), currentOrgAreas.OrgAreas, subAreaNames);
+            bool res = fp.Edit(MakeTimePeriod(), GetCurrentOrgAreas(), subAreaNames);
             if (res)
             {
                 UpdateMainFilterParamsCtrl();
@@ -1436,8 +1438,8 @@ namespace BriraTor.ReportGui.GuiControls
             bool isValidTimePeriod = false;
             bool isValidOrgAreas = false;
 
-            // Org-area reports have no sub area row.
-            if (currentIsOrgAreaReport) HideSubArea();
+            // Org-area reports, and reports without a sub area term, have no sub area row.
+            if (currentIsOrgAreaReport || currentSubAreas == null) HideSubArea();
             else ShowSubArea();
 
             if (cbTimeUnit.SelectedItem == null) return;
@@ -1474,7 +1476,7 @@ namespace BriraTor.ReportGui.GuiControls
             isValidOrgAreas = !currentIsOrgAreaReport;
             // A report that is not an org-area report without an org area leaves only the org area
             // row enabled and marks it as an error.
-            if (isValidOrgAreas && currentOrgAreas.HasValue == false)
+            if (isValidOrgAreas && (currentOrgAreas == null || currentOrgAreas.HasValue == false))
             {
                 DisableContentFromTimePeriod();
                 GuiTools.EnableControl(txtOrgAreas, tbOrgAreas, btnEditOrgAreas);
@@ -1813,6 +1815,7 @@ namespace BriraTor.ReportGui.GuiControls
              
             string oldGuiName;
             string oldTextValue;
+            bool cropChanged = false;
             if (dgMainFilterParams.DataContext != null)
             {
                 foreach (FilterParam fp in dgMainFilterParams.Items)
@@ -1828,11 +1831,14 @@ namespace BriraTor.ReportGui.GuiControls
                     if (dgMainFilterParams.Columns[1].ActualWidth - btnEditTimePeriod.ActualWidth > 20)
                         fp.UpdateCroppableValueString(text => GuiTools.MeasureTextSizeInPixels(text, dgMainFilterParams.FontFamily, dgMainFilterParams.FontStyle, dgMainFilterParams.FontWeight, dgMainFilterParams.FontStretch, dgMainFilterParams.FontSize).Width < (dgMainFilterParams.Columns[1].ActualWidth - btnEditTimePeriod.ActualWidth - 2));
 
-                    // The grid is refreshed only when a cropped text actually changed.
+                    // The grid is refreshed only when a cropped text actually changed, once after
+                    // the loop, since a refresh during the enumeration ends it.
                     if ((fp.CroppableGuiName != oldGuiName) || (fp.CroppableShortValue != oldTextValue))
-                        dgMainFilterParams.Items.Refresh();
+                        cropChanged = true;
 
                 }
+                if (cropChanged)
+                    dgMainFilterParams.Items.Refresh();
             }
             
         }

@@ -37,7 +37,7 @@ namespace BriraTor.ReportGui.GuiControls
             // Matching is case-sensitive apart from the explicit a-z/A-Z ranges.
             return Regex.IsMatch(sEmail, @"
                     ^
-                    [-a-zA-Z0-9][-.a-zA-Z0-9]*
+                    [-_+a-zA-Z0-9][-._+a-zA-Z0-9]*
                     @
                     [-.a-zA-Z0-9]+
                     (\.[-.a-zA-Z0-9]+)*

@@ -272,6 +272,7 @@ namespace BriraTor.ReportGui.GuiControls
                 top = 0;
             }
             this.Top = top;
+            this.Left = left;
 
             // Switch off automatic sizing so the maximum sizes below take effect. These limits
             // come from the primary screen, less 40 pixels.
