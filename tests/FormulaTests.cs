@@ -63,6 +63,12 @@ namespace BriraTor.Tests
             Assert.Throws<FormulaParserException>(() => Formula("{Answered} / {Offered})"));
             Assert.Throws<FormulaParserException>(() => Formula("{Queue} + {Answered}"));
             Assert.Throws<FormulaParserException>(() => Formula("{Answered} + 2"));
+
+            // A stored formula is parsed when its tree is read: every read refuses the trailing term.
+            var parser = Formula("{Answered}").SimpleFormulaParser;
+            parser.InternalRepresentation = "{answered} / {offered} {answered}";
+            Assert.Throws<FormulaParserException>(() => parser.SyntaxTree);
+            Assert.Throws<FormulaParserException>(() => parser.SyntaxTree);
         }
 
         [Fact]

@@ -117,6 +117,16 @@ namespace BriraTor.Tests
                 // The port's one-second ping outlives this server (the program connects once): once it has
                 // given up on the missed pings, it cannot drop a later test's connection.
                 Assert.True(pingsGivenUp.Wait(20000));
+            }
+            // A new connection after that pings afresh: its first tick does not drop it.
+            pingsGivenUp.Reset();
+            using (var server = new StandIn(pingSeconds: 1))
+            {
+                server.Login("alice", "secret");
+                Thread.Sleep(2500);
+                Assert.Empty(StandIn.Context.Errors);
+                server.Server.Stop();
+                Assert.True(pingsGivenUp.Wait(20000));
                 LogHandler.UnSubscribe(logReader);
             }
         }

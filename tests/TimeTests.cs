@@ -71,6 +71,9 @@ namespace BriraTor.Tests
             Assert.Equal("202701", new Week(new DateTime(2027, 1, 4)).WeekToDbWeek());
             Assert.Equal("202501", new Week(new DateTime(2024, 12, 30)).WeekToDbWeek());
             Assert.Equal(new DateTime(2026, 12, 28), new Week("202653").Days.First());
+            // Weeks touched, both ends counted: Monday to the next Monday, Sunday 1 March to Monday 9 March 2026.
+            Assert.Equal(2, Week.NumberOfWeeks(new DateTime(2026, 3, 2), new DateTime(2026, 3, 9)));
+            Assert.Equal(3, Week.NumberOfWeeks(new DateTime(2026, 3, 1), new DateTime(2026, 3, 9)));
             Assert.Equal("202701", new Week("202653").AddWeeks(1).WeekToDbWeek());
             Assert.Equal("202552", new Week("202601").AddWeeks(-1).WeekToDbWeek());
             Assert.Equal(53, Week.WeeksInYear(2026));
@@ -100,6 +103,12 @@ namespace BriraTor.Tests
             Assert.Equal(At("20260305 09:00:00"), daily.GetNextScheduledTime(At("20260305 08:41:00")));
             Assert.Equal(At("20260306 08:00:00"), daily.GetNextScheduledTime(At("20260305 09:01:00")));
             Assert.Equal(At("20260305 08:00:00"), Repeat(new DailyScheduleDayType(), null, 0).GetNextScheduledTime(At("20260304 08:01:00")));
+            // Seconds into a start minute (a run just started) give the next one.
+            Assert.Equal(At("20260305 08:40:00"), daily.GetNextScheduledTime(At("20260305 08:20:30")));
+
+            var set = new RepeatSchedule { FirstDate = CGDateTime.DbShortDateToDateTime("20260302"), StartTimeInDay = CGDateTime.DbTimeToDateTime("08:00"),
+                StopTimeInDay = CGDateTime.DbTimeToDateTime("09:00"), DayRepetition = 20 };
+            Assert.Equal(At("20260305 08:20:00"), set.GetNextScheduledTime(At("20260305 08:01:00")));
         }
 
         [Fact]

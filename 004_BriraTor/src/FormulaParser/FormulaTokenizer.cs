@@ -349,7 +349,13 @@ namespace BriraTor.FormulaParser
         protected Token ReadWhitespace()
         {
             StartRead();
-            Consume();
+            char ch = Consume();
+            // Newlines are counted as in ReadString, for the tokens that follow.
+            if (ch == '\n' || (ch == '\r' && LA(0) != '\n'))
+            {
+                line++;
+                column = 1;
+            }
             return CreateToken(TokenKind.WhiteSpace);
         }
     

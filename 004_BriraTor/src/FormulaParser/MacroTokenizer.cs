@@ -34,6 +34,10 @@ namespace BriraTor.FormulaParser {
             char next = this.Data[pos];
             pos++;
             column++;
+            if (next == '\n') {
+                line++;
+                column = 1;
+            }
 
             return next;
 

@@ -285,9 +285,11 @@ namespace BriraTor.FormulaParser
         /// </summary>
         private void Parse()
         {
+            CurrentPos = 0;
             SkipWhiteSpace();
-            syntaxTree = Expression();
+            SyntaxNode tree = Expression();
             AssertToken(TokenKind.EOF);
+            syntaxTree = tree;
         }
 
         private void SkipWhiteSpace()

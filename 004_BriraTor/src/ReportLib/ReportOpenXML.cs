@@ -325,7 +325,7 @@ namespace BriraTor.ReportLib
                         }
                         else
                         {
-                            currentString = cellValue.Text;
+                            currentString = cellValue?.Text;
                         }
 
                         // Current cell contains required string

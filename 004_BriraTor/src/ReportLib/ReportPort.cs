@@ -160,7 +160,7 @@ namespace BriraTor.ReportLib
             // Replies, chunks and keep-alives are consumed internally. Only other messages reach
             // the registered handler, and it runs on the owner's thread.
             if (!handleInternal(srvMsg) && MsgHandler != null)
-                Owner.RunCode(() => MsgHandler(srvMsg));
+                Owner.RunCode(() => MsgHandler?.Invoke(srvMsg));
         }
 
         private void LogApiMsg(string method, InformantMsg apiMsg)
@@ -250,7 +250,9 @@ namespace BriraTor.ReportLib
         private void startKeepAlive(int timeout)
         {
             // The callback runs on a timer thread, so the work is passed to the port through
-            // RunCode.
+            // RunCode. A new link starts with no missed pings and replaces the previous timer.
+            keepAliveCount = 0;
+            keepAlive?.Dispose();
             keepAlive = new Timer(delegate(object s)
             {
                 RunCode(() => handleKeepAlive());

@@ -267,7 +267,7 @@ namespace BriraTor.ReportLib
             this.DayRepetition = dayRepetition;
 
             this.minuteSchema = new MinuteSchema(this.StartTimeInDay, this.StopTimeInDay, this.DayRepetition);
-            // Must come after minuteSchema is built, because GetNextScheduledTime uses it.
+            // Must come after the fields are set, because GetNextScheduledTime builds its schemas from them.
             this.NextStartTime = this.GetNextScheduledTime(DateTime.Now);
         }
 
@@ -350,6 +350,7 @@ namespace BriraTor.ReportLib
         public override DateTime? GetNextScheduledTime(DateTime pointInTime)
         {
             this.monthSchema = new MonthSchema(pointInTime, this.DayValue);
+            this.minuteSchema = new MinuteSchema(this.StartTimeInDay, this.StopTimeInDay, this.DayRepetition);
             return this.GetNextScheduledTimeWork(pointInTime);
         }
 
@@ -372,7 +373,8 @@ namespace BriraTor.ReportLib
 #pragma warning disable 168, 219
             DateTime currentTime = CGDateTime.DbTimeToDateTime(CGDateTime.DateTimeToDbTime(pointInTime));
 #pragma warning restore 168, 219
-            int currentMinutes = pointInTime.Hour * 60 + pointInTime.Minute;
+            // A time into a minute has passed that minute's start.
+            int currentMinutes = (int)Math.Ceiling(pointInTime.TimeOfDay.TotalMinutes);
 
             // Pick the first possible date from the month schema. If this is after the given date, start over from that day.
             DateTime? firstPossibleDay = this.monthSchema.FindNextDay(currentDate);

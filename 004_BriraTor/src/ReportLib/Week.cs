@@ -211,7 +211,7 @@ namespace BriraTor.ReportLib
         public static int NumberOfWeeks(DateTime dateFrom, DateTime dateTo)
         {
             TimeSpan Duration = dateTo.Subtract(dateFrom);
-            if (Duration.Days <= 7)
+            if (Duration.Days < 7)
             {
                 if (CGDateTime.WeekDayNumber(dateFrom.DayOfWeek) > CGDateTime.WeekDayNumber(dateTo.DayOfWeek))
                 {
@@ -219,7 +219,7 @@ namespace BriraTor.ReportLib
                 }
                 return 1;
             }
-            int WeekDays = Duration.Days - 7 + (int)dateFrom.DayOfWeek;
+            int WeekDays = Duration.Days - 7 + CGDateTime.WeekDayNumber(dateFrom.DayOfWeek);
             int Weeks = 1;
             int Days = 0;
             Weeks = 1;
