@@ -262,8 +262,8 @@ namespace BriraTor.ReportLib
             for (int i = 0; i < resultSetMetaData.Count; i++)
             {
                 Cell newCell = new Cell();
-                // Each value is written as its ToString text. Number cells therefore depend on how
-                // the current culture formats decimals.
+                // Each value is written as its ToString text, the wire text of the row: a Num
+                // writes its decimals with a point whatever the current culture.
                 newCell.CellReference = excelColumnNames[i] + rowIndex.ToString();
 
                 newCell.CellValue = new CellValue();
