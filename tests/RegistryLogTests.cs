@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -45,6 +46,54 @@ namespace BriraTor.Tests
             CGRegistry.SetLatestUserId("regtestapp", "anna");
             Assert.Equal("anna", CGRegistry.GetLatestUserId("regtestapp"));
             Assert.Equal("", CGRegistry.GetLatestUserId("RegTestNoApp"));
+
+            // A machine update syncs in the static constructor: run it in a fresh AppDomain, with Mono's machine hive in
+            // a folder of the test's (MONO_REGISTRY_PATH). Under Windows this would write HKLM.
+            if (Type.GetType("Mono.Runtime") == null) return;
+            var machineHive = Path.Combine(Path.GetTempPath(), "BriraTorTestMachine");
+            var oldHive = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", machineHive);
+            var domain = AppDomain.CreateDomain("registry", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(SyncFromMachineWithoutConnections);
+                Assert.Contains("regtestc", (string[])domain.GetData("names"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", oldHive);
+                if (Directory.Exists(machineHive)) Directory.Delete(machineHive, true);
+            }
+        }
+
+        // The machine key has a newer timestamp and the user's log settings, but no connections; the culture has
+        // another calendar. The user's connections stay.
+        static void SyncFromMachineWithoutConnections()
+        {
+            var machine = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\BriraTor\");
+            machine.SetValue("LatestUpdate", "20240101 10:00:00");
+            var machineLog = machine.CreateSubKey("Logging");
+            var user = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\BriraTor\", true);
+            user.SetValue("LatestSyncToLocalMachine", "20230101 10:00:00");
+            user.CreateSubKey(@"Connections\regtestc").Close();
+            var userLog = user.OpenSubKey("Logging");
+            foreach (var name in userLog.GetValueNames())
+                machineLog.SetValue(name, userLog.GetValue(name));
+            // Under Mono, closing a key closes every open key of its path: close these before CGRegistry opens its own.
+            foreach (var key in new[] { userLog, user, machineLog, machine })
+                key.Close();
+
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("ar-SA");
+            try { AppDomain.CurrentDomain.SetData("names", CGRegistry.Connections.AllConnections.Select(c => c.Name).ToArray()); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+            user = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\BriraTor\", true);
+            user.DeleteValue("LatestSyncToLocalMachine");
+            user.Close();
+            var connections = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\BriraTor\Connections\", true);
+            connections.DeleteSubKeyTree("regtestc");
+            connections.Close();
         }
 
         [Fact]

@@ -63,7 +63,11 @@ namespace BriraTor.Registry
       var lastSession = currentUser.OpenSubKey(keyPath);
 
       if (lastSession != null)
-        return (string)lastSession.GetValue(VALUE_LATEST_USERNAME, "");
+      {
+        var userId = (string)lastSession.GetValue(VALUE_LATEST_USERNAME, "");
+        lastSession.Close();
+        return userId;
+      }
 
       return "";
     }
@@ -85,7 +89,7 @@ namespace BriraTor.Registry
     /// This is somewhat complex   
     /// if the timestamp at the current user and on the local machine is not assigned, the values are determined to have not yet been copied and is copied in a straightforward way
     /// --if the timestamp on the localmachine region in the registry is mor recent than the one at the current user the copying process is run for all the keys
-    /// ------afterwards the connections at the currentuser (if any) are deleted and new connectionobjects are created so VS is forced to update
+    /// ------afterwards the connections at the currentuser (if any) are deleted, if the local machine has connections, and new connectionobjects are created so VS is forced to update
     /// --if the timestamp is the same as that at the current user all copy operations are run through separately for each key
     /// ------if a key has been deleted all information about the key is copied
     /// ------if a key is assigned the copy process is only triggered if the assigned value on either the machine or the current user is ""
@@ -97,8 +101,6 @@ namespace BriraTor.Registry
 
       connections = new Connections();
       logSettings = new LogSettings();
-
-      var briraTorKeyuser = currentUser.OpenSubKey(KEY_BRIRATOR_PATH);
 
       var briraTorKeyMachine = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(KEY_BRIRATOR_PATH);
       // No machine settings means nothing is copied and the objects reflect only the user's hive.
@@ -114,9 +116,11 @@ namespace BriraTor.Registry
 
       // Both timestamps must match this exact format or ParseExact throws inside the static
       // constructor.
-      var tickmachine = DateTime.ParseExact(timestampMachine, @"yyyyMMdd HH:mm:ss", CultureInfo.CurrentCulture);
+      var tickmachine = DateTime.ParseExact(timestampMachine, @"yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
 
       var didSync = false;
+
+      var briraTorKeyuser = currentUser.OpenSubKey(KEY_BRIRATOR_PATH);
 
       // A user with no settings key gets everything copied.
       if (briraTorKeyuser == null)
@@ -134,7 +138,7 @@ namespace BriraTor.Registry
 
         if (!string.IsNullOrWhiteSpace(timestampUser))
         {
-          var tickuser = DateTime.ParseExact(timestampUser, @"yyyyMMdd HH:mm:ss", CultureInfo.CurrentCulture);
+          var tickuser = DateTime.ParseExact(timestampUser, @"yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
 
           // Only a strictly newer machine timestamp forces a full copy; equal stamps fall to the
           // per-setting fill below.
@@ -212,8 +216,8 @@ namespace BriraTor.Registry
 
     /// <summary>
     /// Copies all connections from the local machine registry to the current user registry
-    /// Imprtant! current connections at the current user are deleted, even if the registry at the local machine does not exist
-    /// Hence handling local machine registry which doesn't exist must be done before this call
+    /// Imprtant! current connections at the current user are deleted and replaced by those at the local machine
+    /// A local machine without a connections key leaves the user's connections as they are
     /// </summary>
     private static void CopyConnections(string latestUpdate)
     {
@@ -221,6 +225,9 @@ namespace BriraTor.Registry
       var currentUserReg = Microsoft.Win32.Registry.CurrentUser;
 
       var localMachineConnections = localMachineReg.OpenSubKey(KEY_CONN_PATH);
+      // A machine key without connections has none to copy; the user's own connections stay.
+      if (localMachineConnections == null)
+        return;
       // Assumes the user BriraTor key exists; the constructor creates it before any copy.
       var localBriraTorKeyUser = currentUserReg.OpenSubKey(KEY_BRIRATOR_PATH, true);
 
@@ -581,14 +588,15 @@ namespace BriraTor.Registry
         return;
       }
 
+      RegistryKey connectionReg = null;
       try
       {
-        var connectionReg = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(CGRegistry.KEY_CONN_PATH + this.Name, true);
+        connectionReg = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(CGRegistry.KEY_CONN_PATH + this.Name, true);
 
         // The old endpoint subkeys are removed first so dropped addresses don't remain.
         foreach (var cp in connectionPoints)
         {
-          connectionReg.DeleteSubKeyTree(cp.Adress);
+          connectionReg.DeleteSubKeyTree(cp.Adress, false);
         }
         foreach (var cp in newConnectionPoints)
         {
@@ -600,8 +608,12 @@ namespace BriraTor.Registry
 
         connectionPoints = newConnectionPoints;
       }
-      catch (Exception)
-      { }
+      catch (Exception ex)
+      {
+        LogHandler.LogError(this, "UpdateConnectionPoints", "List of connection points not saved", ex.Message);
+        if (connectionReg != null)
+          connectionReg.Close();
+      }
 
     }
 
