@@ -31,6 +31,8 @@ namespace BriraTor.Tests
             var row = (KeyValueList)msgs[0].Data[0];
             Assert.Equal(42, row["Id"].ToInt());
             Assert.Equal("a", row["name"].ToString());
+            row["name"] = new Literal("b");
+            Assert.Equal("b", row["name"].ToString());
             Assert.Equal("x", ((ValueList)msgs[0].Data[1])[1].ToString());
         }
 
@@ -76,6 +78,13 @@ namespace BriraTor.Tests
             msgs = Parse(out lost, "{[request~keepAlive]~[#]}{[reply~ok]~[3]}");
             Assert.Single(lost);
             Assert.Single(msgs);
+
+            // A brace where the header's '[' belongs, a stray ']', and lists that close with no list open.
+            foreach (var bad in new[] { "{", "{[reply~ok]~[1]]", "{[reply~ok]~(a=1)}", "{[reply~ok]~<1>}" })
+            {
+                msgs = Parse(out lost, bad + "{[reply~ok]~[4]}");
+                Assert.Equal("{[reply~ok]~[4]}", msgs[msgs.Count - 1].ToString());
+            }
         }
 
         [Fact]

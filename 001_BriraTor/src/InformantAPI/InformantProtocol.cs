@@ -358,7 +358,9 @@ namespace BriraTor.InformantAPI
                             {
                                 Log("ParseHdr", null, "Parsing of header failed. Found { when expecting [. ", LogLevel.Error);
                                 Reset();
+                                // The nested call has read the '{' as the start of the next message.
                                 ContinueParsing();
+                                return;
                             }
                             break;
 
@@ -424,7 +426,8 @@ namespace BriraTor.InformantAPI
                 switch (Current)
                 {
                     case ']':
-                        CloseMetaList();
+                        if (!CloseMetaList())
+                            return;
                         break;
                     case '~':
                         SaveParsedData(StateName.MetaItem);
@@ -439,21 +442,23 @@ namespace BriraTor.InformantAPI
 
         /// <summary>
         /// A ']' with no open list means the nesting is broken, so the message is dropped and
-        /// parsing restarts.
+        /// parsing restarts at the ']'; false tells the caller that the restart has stepped already.
         /// </summary>
-        private void CloseMetaList()
+        private bool CloseMetaList()
         {
             if (CurrentMetaList.Count > 0)
             {
                 MessagePart = MsgPart.MetaList;
                 State = StateName.MetaItem;
                 SaveParsedData();
+                return true;
             }
             else
             {
                 Log("CloseMetaList", null, "No meta list to close.", LogLevel.Error);
                 Reset();
                 ContinueParsing();
+                return false;
             }
         }
 
@@ -491,8 +496,8 @@ namespace BriraTor.InformantAPI
                         break;
 
                     case ']':
-                        CloseMetaList();
-                        Step();
+                        if (CloseMetaList())
+                            Step();
                         break;
 
                     case '[':
@@ -696,8 +701,8 @@ namespace BriraTor.InformantAPI
                 }
                 else
                 {
-                    SaveToBuffer(Current);
                     State = StateName.Literal;
+                    SaveToBuffer(Current);
                     Step();
                 }
             }
@@ -796,7 +801,7 @@ namespace BriraTor.InformantAPI
                         CurrentKeyValueList.Add(new Num(Buffer.ToString()));
                         break;
                     case StateName.VarValue:
-                        CurrentMetaList.Peek().Add(CurrentKeyValueList);
+                        Add(CurrentKeyValueList);
                         MessagePart = MsgPart.MetaList;
                         CurrentKeyValueList = new KeyValueList();
                         break;
@@ -816,7 +821,7 @@ namespace BriraTor.InformantAPI
                         CurrentValueList.Add(new Num(Buffer.ToString()));
                         break;
                     case StateName.VarValue:
-                        CurrentMetaList.Peek().Add(CurrentValueList);
+                        Add(CurrentValueList);
                         MessagePart = MsgPart.MetaList;
                         CurrentValueList = new ValueList();
                         break;

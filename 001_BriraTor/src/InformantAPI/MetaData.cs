@@ -54,8 +54,8 @@ namespace BriraTor.InformantAPI
 			}
 			set
 			{
-				// Uses Add, so assigning an existing key throws rather than overwriting.
-				fKeyValueList.Add(key, value);
+				// Assigning an existing key replaces its value.
+				fKeyValueList[key] = value;
 			}
 		}
 
@@ -123,8 +123,8 @@ namespace BriraTor.InformantAPI
 			var result = "<";
 
 			fValueList.ForEach(Item => result += Item.Build() + '~');
-			// An empty list gives "<>".
-			return result.TrimEnd('~') + ">";
+			// Only the trailing separator goes; an empty list gives "<>".
+			return result.Substring(0, result.Length - (Count > 0 ? 1 : 0)) + ">";
 		}
 
 		public Int32 Count => fValueList.Count;

@@ -86,9 +86,8 @@ namespace BriraTor.InformantAPI
                 StrResult += MetaI.Build() + "~";
             });
 
-            // Only the trailing separator should go, but TrimEnd also strips any '~' that ends the
-            // last item's own text.
-            return StrResult.TrimEnd(new char[] { '~' }) + "]";
+            // Only the trailing separator goes, not a '~' that ends the last item's own text.
+            return StrResult.Substring(0, StrResult.Length - (MetaValues.Count > 0 ? 1 : 0)) + "]";
         }
     }
 }
