@@ -76,6 +76,29 @@ namespace BriraTor.Tests
             Assert.Equal(14003, error.ErrorCode);
         }
 
+        [Fact]
+        public void ConnectingAgainKeepsTheNewConnection()
+        {
+            using (var server = new StandIn())
+            {
+                server.Login("alice", "secret");
+                // Each reconnect closes a connection with a read pending, which may end once the next is open.
+                for (int i = 0; i < 5; i++)
+                    StandIn.User.ConnectSrv(new Connections().DefaultConnection, "report", "BriraTor Report");
+                Thread.Sleep(500);
+                Assert.True(StandIn.User.SrvPort.Connected);
+                Assert.Empty(StandIn.Context.Errors);
+            }
+        }
+
+        [Fact]
+        public void ARequestOutlastingItsTimeLimitFails()
+        {
+            var worker = new CGThread(null, true, 100);
+            Assert.Throws<CGException>(() => worker.Call(_ => Thread.Sleep(1000), null));
+            worker.Stop();
+        }
+
         static string ChangePassword(string current, string next)
         {
             // As DialogChangePwd builds the request.

@@ -736,11 +736,12 @@ namespace BriraTor.CGCommon
                 lock (locker)
                 {
                     // The wait happens only when no reply has arrived yet, so a reply that lands
-                    // before GetResult is called is not lost. If the time limit runs out, the code
-                    // carries on and returns whatever reply holds, which is null unless a reply
-                    // was set.
+                    // before GetResult is called is not lost. If the time limit runs out first,
+                    // the request has not finished, and that is thrown.
                     if (!replyReady)
                         Monitor.Wait(locker, timespan);
+                    if (!replyReady)
+                        throw new CGException(this, "GetResult", 0, "Request timed out.");
 
                     // An exception caught in the receiving thread is rethrown here in the sending
                     // thread, so the caller sees the failure as if the call were local.
@@ -782,8 +783,8 @@ namespace BriraTor.CGCommon
 
             public override void Run()
             {
-                // With a null handler no reply is ever given, so GetResult waits for the whole
-                // time limit and then returns the default result.
+                // With a null handler Run gives no reply, so GetResult waits for a Reply from
+                // elsewhere until the time limit runs out, and then throws.
                 if (handle != null)
                     Reply(handle());
             }
@@ -791,7 +792,7 @@ namespace BriraTor.CGCommon
             new public TResult GetResult()
             {
                 // The cast can only fail when the reply is null and TResult is a value type. That
-                // happens after a timeout or with a null handler.
+                // happens when null is replied.
                 return (TResult)base.GetResult();
             }
 
@@ -942,9 +943,9 @@ namespace BriraTor.CGCommon
             {
                 SimpleRequest reply = new SimpleRequest(d, state, Timeout);
                 EventQueue.Add(reply);
-                // The reply is used only to block until the delegate has finished or the context's
-                // timeout has run out. Calling Send from the worker thread itself would block
-                // until that timeout.
+                // The reply is used only to block until the delegate has finished; if the context's
+                // timeout runs out first, that is thrown. Calling Send from the worker thread itself
+                // would block until that timeout.
                 reply.GetResult();
             }
 

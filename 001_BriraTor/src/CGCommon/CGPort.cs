@@ -139,23 +139,26 @@ namespace BriraTor.CGCommon
 
 		#region next layer send data to app
 		// -- Data from server handling --------------------------------
-		private void handleData(IAsyncResult ar)
+		private void handleData(IAsyncResult ar, NetworkStream readStream)
 		{
 			// No point in staying alive if we got disconnected
 			if (stream == null)
 				return;
 
-			// A callback from an older BeginRead is only logged and still processed.
-			if (ar != latestAr)
+			// A callback from a read on an earlier connection is only logged: its stream is
+			// closed, and the current stream and host are not its own. The port thread, where
+			// the stream changes, checks this again before it acts on what is posted here.
+			if (readStream != stream)
 			{
 				LogHandler.LogDebug(this, "handleData", "Result on old BeginRead");
+				return;
 			}
 
 			try
 			{
 				// Runs on an I/O thread; only copying bytes happens here, parsing is posted back
 				// to the port thread.
-				int noOfBytes = stream.EndRead(ar);
+				int noOfBytes = readStream.EndRead(ar);
 				// Zero bytes means the peer closed the connection.
 				if (noOfBytes > 0)
 				{
@@ -166,18 +169,18 @@ namespace BriraTor.CGCommon
 
 					Array.Copy(buffer, trimmedBuffer, noOfBytes);
 
-					Post(new EventMsg(() => doHandleData(trimmedBuffer)));
+					Post(new EventMsg(() => { if (readStream == stream) doHandleData(trimmedBuffer); }));
 				}
 				else
 				{
 					LogHandler.LogDebug(this, "handleData", "Failed to read socket.");
-					Post(new EventMsg<string>(handleDisconnected, activeHost));
+					Post(new EventMsg(() => { if (readStream == stream) handleDisconnected(activeHost); }));
 				}
 			}
 			catch (Exception e)
 			{
 				LogHandler.LogDebug(this, "handleData", "Failed to read socket.", e.Message);
-				Post(new EventMsg<string>(handleDisconnected, activeHost));
+				Post(new EventMsg(() => { if (readStream == stream) handleDisconnected(activeHost); }));
 			}
 		}
 		#endregion next layer send data to app
@@ -190,7 +193,7 @@ namespace BriraTor.CGCommon
 			socket = null;
 			if (stream != null) stream.Dispose();
 			stream = null;
-			// Clearing latestAr makes any pending callback count as an old read.
+			// A pending callback's stream is no longer the current one, so it counts as an old read.
 			latestAr = null;
 		}
 
@@ -237,8 +240,9 @@ namespace BriraTor.CGCommon
 		private void askSocketForData()
 		{
 			var buffer = new byte[buffersize];
+			var readStream = stream;
 
-			latestAr = stream.BeginRead(buffer, 0, buffersize, handleData, buffer);
+			latestAr = readStream.BeginRead(buffer, 0, buffersize, ar => handleData(ar, readStream), buffer);
 		}
 
 

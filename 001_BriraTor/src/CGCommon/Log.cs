@@ -11,7 +11,7 @@ namespace BriraTor.CGCommon
         private string userName;
         private int jobId;
         private string iniFileName;
-        private static string logFileNameTemplate;
+        private string logFileNameTemplate;
         private int currentLogFileNumber;
 
         public  Log(CGMsgHandler owner, AssemblyInfo assemblyInfo, int jobId = 0) : base(owner, assemblyInfo)
@@ -61,6 +61,7 @@ namespace BriraTor.CGCommon
                 {
                     doLog(s);
                 }
+                buffer.Clear();
             }
             else if (task is LogInfoLogStop)
             {
