@@ -598,7 +598,7 @@ namespace BriraTor.CGCommon
             Post(eMsg);
         }
 
-        public void RunCode2(Action<string> action, string s)
+        public void RunCode(Action<string> action, string s)
         {
             EventMsg<string> eMsg = new EventMsg<string>(action, s);
             Post(eMsg);

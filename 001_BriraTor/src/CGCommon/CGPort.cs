@@ -30,7 +30,7 @@ namespace BriraTor.CGCommon
 		/// The base is always created stopped and started here only after the parser callbacks are
 		/// wired, so no data can arrive before handlers exist.
 		/// </summary>
-		public CGPort(CGMsgHandler owner, bool CreateStarted, double timeoutMilliSec = 30000) : base(owner, false, timeoutMilliSec)
+		public CGPort(CGMsgHandler owner, bool CreateStarted, double timeoutMilliSec = DefaultTimeoutMilliSec) : base(owner, false, timeoutMilliSec)
 		{
 			parser.CompleteMessage = handleMsgFromSrv;
 			parser.IncompleteRequest = handleIncompleteRequestFromSrv;
@@ -126,7 +126,7 @@ namespace BriraTor.CGCommon
 				// The handler is read through the locked property and passed the host to the
 				// owner's thread to run there.
 				if (ConnectionLost != null)
-					Owner.RunCode2(ConnectionLost, activeHost);
+					Owner.RunCode(ConnectionLost, activeHost);
 			}
 			else
 			{

@@ -16,7 +16,7 @@ namespace BriraTor.CGCommon
         /// Settings are read once here, so later changes to the log settings apply only to a new
         /// instance.
         /// </summary>
-        public LogBase(CGMsgHandler owner, AssemblyInfo ass) : base(owner, false, 30000.0) {
+        public LogBase(CGMsgHandler owner, AssemblyInfo ass) : base(owner, false, DefaultTimeoutMilliSec) {
             assemblyInfo = ass;
             // Example: a product "BriraTor Server" gives the short name "Server".
             programShortName = assemblyInfo.Product.Replace("BriraTor ", "");
@@ -59,7 +59,7 @@ namespace BriraTor.CGCommon
         {
             string programName = assemblyInfo.Product;
             string programVersion = assemblyInfo.FileVersion;
-            string operatingSystem = Environment.OSVersion.VersionString.ToString();
+            string operatingSystem = Environment.OSVersion.VersionString;
 
             doLog("#############################################################");
             doLog("##   Startup ");

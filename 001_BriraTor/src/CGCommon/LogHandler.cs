@@ -40,9 +40,8 @@ namespace BriraTor.CGCommon
 
             lock (locker)
             {
-               EventHandler<LogInfo> h = logeventhandler;
-               handlers += h;
-               subscribers.Add(new LogSubscriber(logger, h));
+               handlers += logeventhandler;
+               subscribers.Add(new LogSubscriber(logger, logeventhandler));
             }
         }
 
@@ -90,8 +89,7 @@ namespace BriraTor.CGCommon
                 Log("", method, text, logLvl, args);
                 return;
             }
-            Type type = obj.GetType();
-            Log(obj as string ?? type.Name, method, text, logLvl, args);
+            Log(obj as string ?? obj.GetType().Name, method, text, logLvl, args);
         }
     
         public static void Log(string module, string method, string text, LogLevel logLvl, List<object> args)

@@ -714,8 +714,7 @@ namespace BriraTor.InformantAPI
           /// </summary>
           private bool IsEndControlChar(char p)
           {
-              char c = p;
-              switch (c)
+              switch (p)
             {
                 case ']':
                 case '>':

@@ -118,7 +118,7 @@ namespace BriraTor.Registry
       // constructor.
       var tickmachine = DateTime.ParseExact(timestampMachine, @"yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
 
-      var didSync = false;
+      var forceSync = false;
 
       var briraTorKeyuser = currentUser.OpenSubKey(KEY_BRIRATOR_PATH);
 
@@ -128,7 +128,7 @@ namespace BriraTor.Registry
         Debug.WriteLine("Creating folder in registry");
         briraTorKeyuser = currentUser.CreateSubKey(KEY_BRIRATOR_PATH);
         briraTorKeyuser.Close();
-        didSync = true;
+        forceSync = true;
       }
       else
       {
@@ -144,17 +144,17 @@ namespace BriraTor.Registry
           // per-setting fill below.
           if (tickmachine > tickuser)
           {
-            didSync = true;
+            forceSync = true;
           }
         }
         else
         {
-          didSync = true;
+          forceSync = true;
         }
 
       }
 
-      if (didSync == true)
+      if (forceSync == true)
       {
         Debug.WriteLine("Force sync due to update from sysadmin or before copy for all keys");
         CopyConnections(timestampMachine);
