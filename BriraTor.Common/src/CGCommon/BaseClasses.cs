@@ -301,7 +301,7 @@ namespace BriraTor.CGCommon
             get
             {
                 // An object with no Original is always treated as New. Only the cache methods of a
-                // subclass set Original in shown code.
+                // subclass set Original.
                 if (Original == null)
                     return SaveStatus.New;
                 else
