@@ -341,8 +341,6 @@ namespace BriraTor.FormulaParser
 
             Term foreignTerm;
 
-            FormulaTokenizer.DelimitedName(term.DbName);
-
             switch (formulaType)
             {
                 case FormulaType.Detail:

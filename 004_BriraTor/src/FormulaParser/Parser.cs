@@ -326,7 +326,7 @@ namespace BriraTor.FormulaParser
         }
 
         /// <summary>
-        /// Next token that is not whitespace. It is not used by the grammar methods shown here.
+        /// Next token that is not whitespace. It is not used by the parser.
         /// </summary>
         private Token NextToken
         {

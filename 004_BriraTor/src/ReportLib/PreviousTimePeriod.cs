@@ -31,8 +31,7 @@ namespace BriraTor.ReportLib
         {
             if (TimeUnit == DatabaseCache.TimeUnits.Day)
             {
-                var d = DateTime.Now;
-                return CGDateTime.DateTimeToDbShortDate(d.AddDays(-1));
+                return CGDateTime.DateTimeToDbShortDate(DateTime.Now.AddDays(-1));
             }
             if (TimeUnit == DatabaseCache.TimeUnits.Week)
             {

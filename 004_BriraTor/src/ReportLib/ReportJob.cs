@@ -236,43 +236,43 @@ namespace BriraTor.ReportLib
 
         /// <summary>
         /// Copies every field from another ReportJob. The template must be a ReportJob, since
-        /// template2 is used without a null check.
+        /// typedTemplate is used without a null check.
         /// </summary>
         protected override void CopyFields(CGCommon.CGObject template)
         {
-            ReportJob template2 = template as ReportJob;
+            ReportJob typedTemplate = template as ReportJob;
             base.CopyFields(template);
-            CreatorAgentName = template2.CreatorAgentName;
-            CreatorAgentFirstName = template2.CreatorAgentFirstName;
-            CreatorAgentLastName = template2.CreatorAgentLastName;
-            CreateTime = template2.CreateTime;
-            LastChangedAgentName = template2.LastChangedAgentName;
-            LastChangedAgentFirstName = template2.LastChangedAgentFirstName;
-            LastChangedAgentLastName = template2.LastChangedAgentLastName;
-            LastChangedTime = template2.LastChangedTime;
-            OrgAreaName = template2.OrgAreaName;
-            AgentOrgAreaGuiDesc = template2.AgentOrgAreaGuiDesc;
-            Report = template2.Report;
-            TimeUnit = template2.TimeUnit;
+            CreatorAgentName = typedTemplate.CreatorAgentName;
+            CreatorAgentFirstName = typedTemplate.CreatorAgentFirstName;
+            CreatorAgentLastName = typedTemplate.CreatorAgentLastName;
+            CreateTime = typedTemplate.CreateTime;
+            LastChangedAgentName = typedTemplate.LastChangedAgentName;
+            LastChangedAgentFirstName = typedTemplate.LastChangedAgentFirstName;
+            LastChangedAgentLastName = typedTemplate.LastChangedAgentLastName;
+            LastChangedTime = typedTemplate.LastChangedTime;
+            OrgAreaName = typedTemplate.OrgAreaName;
+            AgentOrgAreaGuiDesc = typedTemplate.AgentOrgAreaGuiDesc;
+            Report = typedTemplate.Report;
+            TimeUnit = typedTemplate.TimeUnit;
             // A named filter is a shared object referred to by Id, so the reference is copied. An
             // inline filter is cloned so that edits on the copy leave the template unchanged.
-            if (template2.Filter == null || template2.Filter is NamedFilter)
+            if (typedTemplate.Filter == null || typedTemplate.Filter is NamedFilter)
             {
-                Filter = template2.Filter;
+                Filter = typedTemplate.Filter;
             }
             else
             {
-                Filter = template2.Filter.Clone();
+                Filter = typedTemplate.Filter.Clone();
             }
-            Comment = template2.Comment;
-            LangName = template2.LangName;
+            Comment = typedTemplate.Comment;
+            LangName = typedTemplate.LangName;
             // Schedule, period and export settings are cloned for the same reason. The Report and
             // TimeUnit references are shared.
-            Schedule = template2.Schedule.Clone();
-            LastRun = template2.LastRun;
-            LastRunOk = template2.LastRunOk;
-            TimePeriod = template2.TimePeriod.Clone();
-            ExportParameters = template2.ExportParameters.Clone();
+            Schedule = typedTemplate.Schedule.Clone();
+            LastRun = typedTemplate.LastRun;
+            LastRunOk = typedTemplate.LastRunOk;
+            TimePeriod = typedTemplate.TimePeriod.Clone();
+            ExportParameters = typedTemplate.ExportParameters.Clone();
         }
 
         /// <summary>

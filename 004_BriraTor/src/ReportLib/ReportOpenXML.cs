@@ -90,8 +90,8 @@ namespace BriraTor.ReportLib
 
                     // Replace template string by current chosen filters
                     replaceStringInSheet("<filterheader>", outFilter + ": ", spreadSheet, reportWorksheetPart);
-                    // One more than the maximum is passed, presumably so the filter string can
-                    // tell that the values were cut off.
+                    // One more than the maximum starts the filter string with all values; it is
+                    // shortened only if it is too long.
                     replaceStringInSheet("<filter>", ReportExcel.computeFilterString(report, rparams, ReportExcel.MaxFilterValues + 1), spreadSheet, reportWorksheetPart);
                 }
 

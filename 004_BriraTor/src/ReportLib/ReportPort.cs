@@ -24,8 +24,7 @@ namespace BriraTor.ReportLib
 
             public virtual bool IsValidReply(SrvMsg msg)
             {
-                var result = ReqMsg.IsValidReply(msg);
-                return result;
+                return ReqMsg.IsValidReply(msg);
             }
 
             public virtual bool ReplyComplete(SrvMsg msg)
@@ -79,7 +78,7 @@ namespace BriraTor.ReportLib
         /// Always passes false to the base class and then starts the port here if asked, so the
         /// event hook is in place before the port runs.
         /// </summary>
-        public ReportPort(CGMsgHandler owner, bool CreateStarted, double timeoutMilliSec = 30000)
+        public ReportPort(CGMsgHandler owner, bool CreateStarted, double timeoutMilliSec = DefaultTimeoutMilliSec)
             : base(owner, false, timeoutMilliSec)
         {
             // The delayed request arrives here as an event, so it is recorded on the handler
@@ -121,33 +120,15 @@ namespace BriraTor.ReportLib
         {
             get
             {
-                bool lockTaken = false;
-                try
-                {
-                    // The handler can be read and set from different threads, so both accessors
-                    // share the lock.
-                    Monitor.Enter(mhLocker, ref lockTaken);
+                // The handler can be read and set from different threads, so both accessors
+                // share the lock.
+                lock (mhLocker)
                     return fMsgHandler;
-                }
-                finally
-                {
-                    if (lockTaken)
-                        Monitor.Exit(mhLocker);
-                }
             }
             set
             {
-                bool lockTaken = false;
-                try
-                {
-                    Monitor.Enter(mhLocker, ref lockTaken);
+                lock (mhLocker)
                     fMsgHandler = value;
-                }
-                finally
-                {
-                    if (lockTaken)
-                        Monitor.Exit(mhLocker);
-                }
             }
         }
         #endregion // public interface
@@ -272,7 +253,7 @@ namespace BriraTor.ReportLib
             if (keepAliveCount > 3)
             {
                 // Stops the timer so the disconnect is handled only once.
-                keepAlive.Change(-1, -1);
+                keepAlive.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
                 LogHandler.LogError(this, "handleKeepAlive", "Missing three consecutive keep alive messages.");
                 handleDisconnected(activeHost);
             }

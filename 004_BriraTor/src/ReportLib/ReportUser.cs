@@ -11,7 +11,7 @@ using BriraTor.InformantAPI;
 namespace BriraTor.ReportLib {
     /// <summary>
     /// Process-wide single instance: the constructor throws if one already exists, and nothing
-    /// shown ever clears fCurrentUser, so only one ReportUser can be built per process.
+    /// ever clears fCurrentUser, so only one ReportUser can be built per process.
     /// </summary>
     public class ReportUser {
         private static ReportUser fCurrentUser;
@@ -173,18 +173,18 @@ namespace BriraTor.ReportLib {
                 switch (spe.ReturnStatus)
                 {
                     case StoredProcedureReturnStatus.userDoesNotExist:
-                        throw new LoginException(this, "CheckDataSource", 24006);
+                        throw new LoginException(this, "CheckDataSource", LoginException.ERROR_NUM_verifyStatDatabaseUserNotFound);
                     case StoredProcedureReturnStatus.dbTooOld:
-                        throw new LoginException(this, "CheckDataSource", 24022);
+                        throw new LoginException(this, "CheckDataSource", LoginException.ERROR_NUM_verifyStatDatabaseTooOld);
                     case StoredProcedureReturnStatus.serviceMode:
-                        throw new LoginException(this, "CheckDataSource", 24007);
+                        throw new LoginException(this, "CheckDataSource", LoginException.ERROR_NUM_verifyStatDatabaseServiceMode);
                     default:
-                        throw new LoginException(this, "CheckDataSource", 24008);
+                        throw new LoginException(this, "CheckDataSource", LoginException.ERROR_NUM_verifyStatDatabaseOtherError);
                 }
             }
             catch (System.Exception)
             {
-                throw new LoginException(this, "CheckDataSource", 24008);
+                throw new LoginException(this, "CheckDataSource", LoginException.ERROR_NUM_verifyStatDatabaseOtherError);
             }
         }
 
@@ -201,12 +201,12 @@ namespace BriraTor.ReportLib {
         {
 
             if (conn == null)
-                throw new LoginException(this, "ConnectSrv", 24011);
+                throw new LoginException(this, "ConnectSrv", LoginException.ERROR_NUM_noDefaultConnection);
 
             ConnectionPointList connPoints = conn.ConnectionPoints;
             // An empty list is rejected before any existing connection is dropped.
             if (connPoints.Count() == 0)
-                throw new LoginException(this, "ConnectSrv", 14019);
+                throw new LoginException(this, "ConnectSrv", LoginException.ERROR_NUM_noConnectionEndPoints);
 
             // Reconnecting while connected drops the old socket first so handleLostSocket does not
             // treat its loss as the current host failing.
@@ -217,7 +217,7 @@ namespace BriraTor.ReportLib {
                 Connected = false;
             }
 
-            int codeMajorProblem = 14003;
+            int codeMajorProblem = LoginException.ERROR_NUM_failedToConnectToAgentServer;
             // The loop relies on Next() removing points from connPoints; a point that fails to
             // connect or sends no InitReqReply just moves on to the next one.
             while (connPoints.Count > 0)
@@ -232,20 +232,19 @@ namespace BriraTor.ReportLib {
                         SrvPort.sendAndWait(new InitReq(clientType, clientName)) as InitReqReply;
                     if (reply != null)
                     {
-                        InitReqReply conReply1 = reply;
                         // The server may send an updated list of connection points; it replaces
                         // the stored one only when the two differ.
-                        if (!ConnectionPointList.ComparesEqual(conn.ConnectionPoints, conReply1.ConnectionPoints))
+                        if (!ConnectionPointList.ComparesEqual(conn.ConnectionPoints, reply.ConnectionPoints))
                         {
                             LogHandler.LogDebug(this, "ConnectSrv", "Save new list of connection points in registry");
-                            conn.ConnectionPoints = conReply1.ConnectionPoints;
+                            conn.ConnectionPoints = reply.ConnectionPoints;
                         }
 
-                        Connected = conReply1.Success;
+                        Connected = reply.Success;
                         if (Connected)
                         {
                             connectedHost = connPoint.Adress;
-                            OnlineHelpBaseUrl = conReply1.OnlineHelpBaseUrl;
+                            OnlineHelpBaseUrl = reply.OnlineHelpBaseUrl;
                             break;
                         }
                         else
@@ -253,7 +252,7 @@ namespace BriraTor.ReportLib {
 
                             // Enum.Parse throws if the server sends a result name not in
                             // LoginResult.
-                            LoginResult result = (LoginResult)Enum.Parse(typeof(LoginResult), conReply1.Result);
+                            LoginResult result = (LoginResult)Enum.Parse(typeof(LoginResult), reply.Result);
                             codeMajorProblem = PrioritizeInitReqResult(codeMajorProblem, result);
                             LogHandler.LogDebug(this, "ConnectSrv", "Login result was not ok: " + result);
                         }
@@ -311,21 +310,21 @@ namespace BriraTor.ReportLib {
             switch (newResult)
             {
                 case LoginResult.maxConcurrentConn:
-                    return 14027;
+                    return LoginException.ERROR_NUM_maxConcurrentConn;
                 case LoginResult.connectionRefused:
-                    if (majorProblem != 14027)
-                        return 14002;
+                    if (majorProblem != LoginException.ERROR_NUM_maxConcurrentConn)
+                        return LoginException.ERROR_NUM_connectionRefused;
                     return majorProblem;
                 case LoginResult.protocolVersionNotSupported:
-                    if (majorProblem != 14027 &&
-                        majorProblem != 14002)
-                        return 14028;
+                    if (majorProblem != LoginException.ERROR_NUM_maxConcurrentConn &&
+                        majorProblem != LoginException.ERROR_NUM_connectionRefused)
+                        return LoginException.ERROR_NUM_protocolVersionNotSupported;
                     return majorProblem;
                 case LoginResult.unknownClient:
-                    if (majorProblem != 14027 &&
-                        majorProblem != 14002 &&
-                        majorProblem != 14028)
-                        return 14029;
+                    if (majorProblem != LoginException.ERROR_NUM_maxConcurrentConn &&
+                        majorProblem != LoginException.ERROR_NUM_connectionRefused &&
+                        majorProblem != LoginException.ERROR_NUM_protocolVersionNotSupported)
+                        return LoginException.ERROR_NUM_unknownClient;
                     return majorProblem;
             }
             // Any other result throws instead of being ranked, so new LoginResult values must be
@@ -340,14 +339,14 @@ namespace BriraTor.ReportLib {
         private LoginHint LoginToSrv()
         {
             LoginResult result = LoginResult.ok;
-            LoginResult result2 = LoginResult.ok;
-            LoginResult result3 = LoginResult.ok;
+            LoginResult connectResult = LoginResult.ok;
+            LoginResult registerResult = LoginResult.ok;
             int pwdValidDays = 0;
 
-            SrvMsg message = SrvPort.sendAndWait(new ConnectClientReq());
-            if (message is ConnectClientReply)
+            SrvMsg connectMsg = SrvPort.sendAndWait(new ConnectClientReq());
+            if (connectMsg is ConnectClientReply)
             {
-                ConnectClientReply ccr = message as ConnectClientReply;
+                ConnectClientReply ccr = connectMsg as ConnectClientReply;
                 this.publicKey = ccr.PublicKey;
                 this.codePage = ccr.codePage;
                 this.isoCharSet = ccr.isoCharSet;
@@ -358,32 +357,32 @@ namespace BriraTor.ReportLib {
                 // The password is hashed with the fixed code page 28591, not the server's code
                 // page, so both sides agree on the bytes.
                 String encryptedPassword = CGMD5Crypto.Encrypt(Password, challenge, System.Text.Encoding.GetEncoding(28591));
-                result2 = (LoginResult)Enum.Parse(typeof(LoginResult), ccr.Result);
+                connectResult = (LoginResult)Enum.Parse(typeof(LoginResult), ccr.Result);
                 if (ccr.Success)
                 {
-                    if (result2 == LoginResult.licensesExceededAllowed)
-                        LogHandler.LogDebug(this, "LoginToSrv", result2.ToString());
-                    SrvMsg message2 = SrvPort.sendAndWait(new registerReq(UserName, encryptedPassword));
-                    if (message2 is RegisterClientReply)
+                    if (connectResult == LoginResult.licensesExceededAllowed)
+                        LogHandler.LogDebug(this, "LoginToSrv", connectResult.ToString());
+                    SrvMsg registerMsg = SrvPort.sendAndWait(new registerReq(UserName, encryptedPassword));
+                    if (registerMsg is RegisterClientReply)
                     {
-                        RegisterClientReply rcr = message2 as RegisterClientReply;
+                        RegisterClientReply rcr = registerMsg as RegisterClientReply;
 
-                        result3 = (LoginResult)Enum.Parse(typeof(LoginResult), rcr.Result);
+                        registerResult = (LoginResult)Enum.Parse(typeof(LoginResult), rcr.Result);
 
                         // An expired password still counts as logged in; it is passed back as a
                         // hint so the user can change it.
-                        if ((result3 == LoginResult.ok) || (result3 == LoginResult.passwordExpired))
+                        if ((registerResult == LoginResult.ok) || (registerResult == LoginResult.passwordExpired))
                         {
                             // Hint precedence: expired password, then soon-to-expire, then
                             // exceeded licences, then ok. Only one is reported.
-                            if (result3 == LoginResult.passwordExpired)
+                            if (registerResult == LoginResult.passwordExpired)
                                 result = LoginResult.passwordExpired;
                             else if (rcr.AllertPwdEnds)
                             {
                                 result = LoginResult.pwdSoonToBeExpired;
                                 pwdValidDays = rcr.PwdValidDays;
                             }
-                            else if (result2 == LoginResult.licensesExceededAllowed)
+                            else if (connectResult == LoginResult.licensesExceededAllowed)
                                 result = LoginResult.licensesExceededAllowed;
                             else
                                 result = LoginResult.ok;
@@ -398,25 +397,25 @@ namespace BriraTor.ReportLib {
                         }
                         else
                         {
-                            throw new LoginException(this, "LoginToSrv", result3);
+                            throw new LoginException(this, "LoginToSrv", registerResult);
                         }
                     }
                     else
                     {
                         // Login failed
                         LogHandler.LogError(this, "LoginToSrv", "No reply on registerClient!");
-                        throw new LoginException(this, "LoginToSrv", 14003);
+                        throw new LoginException(this, "LoginToSrv", LoginException.ERROR_NUM_failedToConnectToAgentServer);
                     }
                 }
                 else
                 {
-                    throw new LoginException(this, "LoginToSrv", result2);
+                    throw new LoginException(this, "LoginToSrv", connectResult);
                 }
             }
             else
             {
                 LogHandler.LogError(this, "LoginToSrv", "No reply on connectClient!");
-                throw new LoginException(this, "LoginToSrv", 14003);
+                throw new LoginException(this, "LoginToSrv", LoginException.ERROR_NUM_failedToConnectToAgentServer);
             }
             // Only the soon-to-expire hint carries the number of days left.
             return (result == LoginResult.pwdSoonToBeExpired) ?

@@ -204,7 +204,7 @@ namespace BriraTor.ReportLib
             {
                 return null;
             }
-            return new DateTime?(rst);
+            return rst;
         }
     }
 

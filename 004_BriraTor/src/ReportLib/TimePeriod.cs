@@ -51,13 +51,13 @@ namespace BriraTor.ReportLib
         }
 
         /// <summary>
-        /// Null-safe comparison: two nulls are equal. The object casts bypass any == overload.
+        /// Null-safe comparison: two nulls are equal.
         /// </summary>
         public static bool SameContent(TimePeriod o1, TimePeriod o2)
         {
-            if ((object)o1 == null)
+            if (o1 == null)
             {
-                return (object)o2 == null;
+                return o2 == null;
             }
             return o1.SameContent(o2);
         }

@@ -152,10 +152,10 @@ namespace BriraTor.ReportProtocol
             Params.Add (param);
             // The count is taken after the Add, so keys start at param1. With two params already
             // present, this call sets param3 to tildeList.
-            var paramStyleName = Params.Count ();
+            var paramNo = Params.Count ();
             // Data[0] is the header list added in the constructor.
             var kv = Data[0] as KeyValueList;
-            kv["param" + paramStyleName] = new Identifier(format.ToString());
+            kv["param" + paramNo] = new Identifier(format.ToString());
             }
 
         public void AddOutParam (string name, DbType type)

@@ -32,8 +32,7 @@ namespace BriraTor.ReportProtocol
             {
             // By default a reply is complete as soon as it is valid, so only one chunk is
             // expected.
-            var valid = IsValidReply(msg);
-            return valid;
+            return IsValidReply(msg);
             }
 
         // The format of the result table. May only be called if there is a result.
