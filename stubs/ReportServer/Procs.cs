@@ -1,5 +1,5 @@
 // Stand-in for the BriraTor report server: callStoredProc, one small handler per procedure name
-// (the list in 004_BriraTor/src/ReportLib/DbPort.cs), working on the in-memory tables.
+// (the list in BriraTor.ReportLib/src/ReportLib/DbPort.cs), working on the in-memory tables.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
