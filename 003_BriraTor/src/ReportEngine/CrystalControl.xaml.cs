@@ -238,12 +238,12 @@ namespace BriraTor.ReportEngine
             this.CrystalDocument.Refresh();
 
             // create grouping strings
-            bool first = false;
+            bool groupingAdded = false;
             this.Grouping.Clear();
             this.GroupingTerms.Clear();
             foreach (Term groupingTerm in report.Groupings)
             {
-                if (first)
+                if (groupingAdded)
                 {
                     this.Grouping.Append("+Space(1)+ChrW(47)+Space(1)+");
                     this.GroupingTerms.Append(", ");
@@ -253,7 +253,7 @@ namespace BriraTor.ReportEngine
                 this.Grouping.Append(")");
 
                 this.GroupingTerms.Append(groupingTerm.GuiName);
-                first = true;
+                groupingAdded = true;
             }
 
             // check if formulas exist
@@ -293,7 +293,7 @@ namespace BriraTor.ReportEngine
 
 
             // create formulas from term minicodes
-            string headingFieldName;
+            string formulaFieldName;
             string dataFormula;
             string groupFormula;
             string totalingFormula;
@@ -308,7 +308,7 @@ namespace BriraTor.ReportEngine
 
                 if (fc > report.Layout.MaxFormulas)
                 {
-                    fc = (int)report.Layout.MaxFormulas;
+                    fc = report.Layout.MaxFormulas;
                 }
 
                 if (fc > 0)
@@ -317,7 +317,7 @@ namespace BriraTor.ReportEngine
                     // The available width is split evenly between the shown formulas. With
                     // MaxWidth 9600 and 4 formulas, each slot is 2400 wide, the field is 2280 (a
                     // 120 gap), and the left edges fall at 480, 2880, 5280 and 7680.
-                    int fieldSize = (int)((int)report.Layout.MaxWidth / fc);
+                    int fieldSize = report.Layout.MaxWidth / fc;
                     int fieldWidth = fieldSize - 120;
                     bool wideColumns = report.WideColumns;
                     
@@ -362,11 +362,11 @@ namespace BriraTor.ReportEngine
                             }
                         }
     
-                        headingFieldName = "Heading" + fieldNumber.ToString();
+                        formulaFieldName = "Heading" + fieldNumber.ToString();
                         // Report objects carry a "1" suffix after the formula name, for example
                         // "Heading3" is shown by object "Heading31". Missing objects are skipped,
                         // but the formula text is still set below.
-                        ReportObject reportObject = this.CrystalDocument.ReportDefinition.ReportObjects[headingFieldName + "1"] as ReportObject;
+                        ReportObject reportObject = this.CrystalDocument.ReportDefinition.ReportObjects[formulaFieldName + "1"];
                         if (reportObject != null  && reportObject.Kind == CrystalDecisions.Shared.ReportObjectKind.FieldObject)
                         {
                             FieldObject reportField = reportObject as FieldObject;
@@ -379,10 +379,10 @@ namespace BriraTor.ReportEngine
                             }
                         }
 
-                        this.SetTailoredReportFormula(headingFieldName, this.CrystalString(formula.GuiDescription));
+                        this.SetTailoredReportFormula(formulaFieldName, this.CrystalString(formula.GuiDescription));
                    
-                        headingFieldName = "Data" + fieldNumber.ToString();
-                        reportObject = this.CrystalDocument.ReportDefinition.ReportObjects[headingFieldName + "1"] as ReportObject;
+                        formulaFieldName = "Data" + fieldNumber.ToString();
+                        reportObject = this.CrystalDocument.ReportDefinition.ReportObjects[formulaFieldName + "1"];
                         if (reportObject != null  && reportObject.Kind == CrystalDecisions.Shared.ReportObjectKind.FieldObject)
                         {
                             FieldObject reportField = reportObject as FieldObject;
@@ -399,10 +399,10 @@ namespace BriraTor.ReportEngine
                                 reportField.ObjectFormat.EnableCanGrow = false;
                             }
                         }
-                        this.SetTailoredReportFormula(headingFieldName, this.CrystalFormulaString(dataFormula));
+                        this.SetTailoredReportFormula(formulaFieldName, this.CrystalFormulaString(dataFormula));
                     
-                        headingFieldName = "Sum" + fieldNumber.ToString();
-                        reportObject = this.CrystalDocument.ReportDefinition.ReportObjects[headingFieldName + "1"] as ReportObject;
+                        formulaFieldName = "Sum" + fieldNumber.ToString();
+                        reportObject = this.CrystalDocument.ReportDefinition.ReportObjects[formulaFieldName + "1"];
                         if (reportObject != null  && reportObject.Kind == CrystalDecisions.Shared.ReportObjectKind.FieldObject)
                         {
                             FieldObject reportField = reportObject as FieldObject;
@@ -416,12 +416,12 @@ namespace BriraTor.ReportEngine
                             }
                         }
                     
-                        this.SetTailoredReportFormula(headingFieldName, this.CrystalFormulaString(groupFormula));
+                        this.SetTailoredReportFormula(formulaFieldName, this.CrystalFormulaString(groupFormula));
 
-                        headingFieldName = "Total" + fieldNumber.ToString();
+                        formulaFieldName = "Total" + fieldNumber.ToString();
                         // The Total formula has no matching object to position. Only its text is
                         // replaced, and it keeps the alignment set in the layout.
-                        this.SetTailoredReportFormula(headingFieldName, this.CrystalFormulaString(totalingFormula));
+                        this.SetTailoredReportFormula(formulaFieldName, this.CrystalFormulaString(totalingFormula));
                         totalRange += fieldSize;
                         fieldNumber++;
                     }
@@ -605,13 +605,13 @@ namespace BriraTor.ReportEngine
                     Term term = this.Report.StatCollection.Terms.Find(t => t.DbName == filterTerm.Term.DbName);
                     if (term != null)
                     {
-                        bool firstValue = false;
+                        bool valueAdded = false;
                         if (filterTerm is FilterValuesTerm)
                         {
                             FilterValuesTerm ft = filterTerm as FilterValuesTerm;
                             if (ft.FilterValues.Count > 0)
                             {
-                                firstValue = false;
+                                valueAdded = false;
                                 filterString.Append("[");
                                 filterString.Append(ft.Term.GuiName);
                                 filterString.Append("= ");
@@ -627,13 +627,13 @@ namespace BriraTor.ReportEngine
                                         filterString.Append(", ...");
                                         break;
                                     }
-                                    if (firstValue)
+                                    if (valueAdded)
                                     {
                                         filterString.Append(", ");
                                     }
                                     filterString.Append(filterValue);
                                     count++;
-                                    firstValue = true;
+                                    valueAdded = true;
                                 }
                                 filterString.Append("] ");
                             }
@@ -645,7 +645,7 @@ namespace BriraTor.ReportEngine
                             // terms add nothing to the summary.
                             if (ft.Term.TermDatatype == TermDataType.IntegerTerm || ft.Term.TermDatatype == TermDataType.RealTerm)
                             {
-                                firstValue = false;
+                                valueAdded = false;
                                 filterString.Append("[");
                                 filterString.Append(ft.Term.GuiName);
                                 if (ft.Include)
@@ -752,7 +752,7 @@ namespace BriraTor.ReportEngine
             StringBuilder filterString = new StringBuilder();
 
             // create filter strings
-            bool first = false;
+            bool termAdded = false;
             if (this.FilterSettings != null)
             {
                 this.FilterSettings.Sort();
@@ -763,19 +763,19 @@ namespace BriraTor.ReportEngine
                     {
                         var argumentString = new StringBuilder();
                         var filterTermString = new StringBuilder();
-                        bool firstTermValue = false;
+                        bool termValueAdded = false;
                         if (filterTerm is FilterValuesTerm)
                         {
                             FilterValuesTerm ft = filterTerm as FilterValuesTerm;
                             if (ft.FilterValues.Count > 0)
                             {
-                                firstTermValue = false;
+                                termValueAdded = false;
                                 filterTermString.Append("(");
                                 filterTermString.Append(CrystalTermString(ft.Term));
                                 filterTermString.Append(" in [");
                                 foreach (string filterValue in ft.FilterValues)
                                 {
-                                    if (firstTermValue)
+                                    if (termValueAdded)
                                     {
                                         // "~" separates list values passed to the procedure.
                                         // Backslashes are escaped first, so an escaped tilde in a
@@ -805,7 +805,7 @@ namespace BriraTor.ReportEngine
                                     {
                                         filterTermString.Append("\"");
                                     }
-                                    firstTermValue = true;
+                                    termValueAdded = true;
                                 }
                                 filterTermString.Append("])");
                             }
@@ -815,7 +815,7 @@ namespace BriraTor.ReportEngine
                             FilterIntervalTerm ft = filterTerm as FilterIntervalTerm;
                             if (ft.Term.TermDatatype == TermDataType.IntegerTerm || ft.Term.TermDatatype == TermDataType.RealTerm)
                             {
-                                firstTermValue = false;
+                                termValueAdded = false;
                                 filterTermString.Append("((");
                                 filterTermString.Append(CrystalTermString(ft.Term));
                                 if (ft.Include)
@@ -915,12 +915,12 @@ namespace BriraTor.ReportEngine
                         }
                         if (filterTermString.Length > 0)
                         {
-                            if (first)
+                            if (termAdded)
                             {
                                 filterString.Append(" AND ");
                             }
                             filterString.Append(filterTermString.ToString());
-                            first = true;
+                            termAdded = true;
                         }
                     }
                 }
@@ -1072,24 +1072,24 @@ namespace BriraTor.ReportEngine
                             {
                                 if (dt.Columns[i].DataType == typeof(bool))
                                 {
-                                    dr[i] = ((ValueList)item)[i].ToBool();
+                                    dr[i] = row[i].ToBool();
                                 }
                                 else if (dt.Columns[i].DataType == typeof(int))
                                 {
-                                    dr[i] = ((ValueList)item)[i].ToInt();
+                                    dr[i] = row[i].ToInt();
                                 }
                                 else if (dt.Columns[i].DataType == typeof(double))
                                 {
-                                    dr[i] = ((ValueList)item)[i].ToFloat();
+                                    dr[i] = row[i].ToFloat();
                                 }
                                 else
                                 {
-                                    dr[i] = ((ValueList)item)[i].ToString();
+                                    dr[i] = row[i].ToString();
                                 }
                             }
                             catch (FormatException e)
                             {
-                                 CGCommon.LogHandler.LogError(this,"SetReportData", "Format Exception [message, exception]", ((ValueList)item)[i].ToString(), e);
+                                 CGCommon.LogHandler.LogError(this,"SetReportData", "Format Exception [message, exception]", row[i].ToString(), e);
                 		 
                                  // Rethrowing with "throw e" resets the stack trace. The error is
                                  // logged first with the offending value.
@@ -1311,23 +1311,23 @@ namespace BriraTor.ReportEngine
             bool result = false;
             string errorText = "";
             this.CheckFormulaError = errorText;
-            string headingFieldName;
+            string formulaFieldName;
             // The user formula is checked in the slot that matches its use (Data1, Sum1 or
             // Total1). This overwrites that formula in the loaded document.
             switch (formulaType)
             {
                 case FormulaType.Summary:
-                    headingFieldName = "Total1";
+                    formulaFieldName = "Total1";
                     break;
                 case FormulaType.Grouping:
-                    headingFieldName = "Sum1";
+                    formulaFieldName = "Sum1";
                     break;
                 default:
-                    headingFieldName = "Data1";
+                    formulaFieldName = "Data1";
                     break;
             }
 
-            FormulaFieldDefinition formulaFieldDefinition = this.SetTailoredReportFormula(headingFieldName, this.CrystalFormulaString(formulaText));
+            FormulaFieldDefinition formulaFieldDefinition = this.SetTailoredReportFormula(formulaFieldName, this.CrystalFormulaString(formulaText));
             // When the slot formula doesn't exist, the result stays false and the error text stays
             // empty.
             if (formulaFieldDefinition != null)
