@@ -325,7 +325,7 @@ namespace BriraTor.ReportGui
                         {
                             // Equal keys fall back to the job name, itself in the chosen
                             // direction, so rows within a group still get a defined order.
-                            return CompareGuiName(item1.GuiName, item2.GuiName); ;
+                            return CompareGuiName(item1.GuiName, item2.GuiName);
                         }
                         if ((item1.Schedule == null) || (item2.Schedule == null))
                         {
@@ -339,27 +339,27 @@ namespace BriraTor.ReportGui
                         // Assumes both jobs have a non-null Report.
                         if (item1.Report.GuiName == item2.Report.GuiName)
                         {
-                            return CompareGuiName(item1.GuiName, item2.GuiName); ;
+                            return CompareGuiName(item1.GuiName, item2.GuiName);
                         }
                         return sortDirection * CompareStrings(item1.Report.GuiName, item2.Report.GuiName);
                     case JobColumn.TimeSpan:
                         if (item1.TimeUnit == item2.TimeUnit)
                         {
-                            return CompareGuiName(item1.GuiName, item2.GuiName); ;
+                            return CompareGuiName(item1.GuiName, item2.GuiName);
                         }
                         // The order is day, week, month, current, as ranked in CompareTimeUnit.
                         return sortDirection * CompareTimeUnit(item1.TimeUnit, item2.TimeUnit);
                     case JobColumn.Language:
                         if (item1.LangName == item2.LangName)
                         {
-                            return CompareGuiName(item1.GuiName, item2.GuiName); ;
+                            return CompareGuiName(item1.GuiName, item2.GuiName);
                         }
                         return sortDirection * CompareStrings(item1.LangName, item2.LangName);
                     case JobColumn.ExportParam:
                         if (((item1.ExportParameters is EmailExportParameters) && (item2.ExportParameters is EmailExportParameters)) ||
                             ((item1.ExportParameters is FileExportParameters) && (item2.ExportParameters is FileExportParameters)))
                         {
-                            return CompareGuiName(item1.GuiName, item2.GuiName); ;
+                            return CompareGuiName(item1.GuiName, item2.GuiName);
                         }
                         // The caller has already sent email/email and file/file pairs to the name
                         // tie-break.
@@ -375,13 +375,13 @@ namespace BriraTor.ReportGui
                             item2Email = ((EmailExportParameters)item2.ExportParameters).EmailToList;
                         if (item1Email == item2Email)
                         {
-                            return CompareGuiName(item1.GuiName, item2.GuiName); ;
+                            return CompareGuiName(item1.GuiName, item2.GuiName);
                         }
                         return sortDirection * CompareStrings(item1Email, item2Email);
                     case JobColumn.LastRun:
                         if (item1.LastRun == item2.LastRun)
                         {
-                            return CompareGuiName(item1.GuiName, item2.GuiName); ;
+                            return CompareGuiName(item1.GuiName, item2.GuiName);
                         }
                         // A job that has never run has no LastRun and sorts before any date when
                         // ascending.
@@ -389,7 +389,7 @@ namespace BriraTor.ReportGui
                     case JobColumn.HasBeenRun:                        
                         if (item1.LastRunOk == item2.LastRunOk)
                         {
-                            return CompareGuiName(item1.GuiName, item2.GuiName); ;
+                            return CompareGuiName(item1.GuiName, item2.GuiName);
                         }
                         return sortDirection * CompareBool(item1.LastRunOk, item2.LastRunOk);
                     case JobColumn.NextRun:                        
@@ -399,19 +399,19 @@ namespace BriraTor.ReportGui
                         DateTime? x2 = (item2.Schedule == null) ? null : item2.Schedule.NextStartTime;
                         if (x1 == x2)
                         {
-                            return CompareGuiName(item1.GuiName, item2.GuiName); ;
+                            return CompareGuiName(item1.GuiName, item2.GuiName);
                         }
                         return sortDirection * CompareNullableDateTime(x1, x2);                        
                     case JobColumn.Owner:
                         if (item1.CreatorAgentName == item2.CreatorAgentName)
                         {
-                            return CompareGuiName(item1.GuiName, item2.GuiName); ;
+                            return CompareGuiName(item1.GuiName, item2.GuiName);
                         }
                         return sortDirection * CompareStrings(item1.CreatorAgentName, item2.CreatorAgentName);
                     case JobColumn.OrgArea:
                         if (item1.OrgAreaName == item2.OrgAreaName)
                         {
-                            return CompareGuiName(item1.GuiName, item2.GuiName); ;
+                            return CompareGuiName(item1.GuiName, item2.GuiName);
                         }
                         return sortDirection * CompareStrings(item1.OrgAreaName, item2.OrgAreaName);
                     default:
@@ -702,7 +702,7 @@ namespace BriraTor.ReportGui
                     // Convert.ToInt16 throws on empty, non-numeric or out-of-range text, which
                     // lands in the catch. TimeSpan accepts hours past 23, so 25 becomes one day
                     // and one hour, and KeepTimeAsPositiveValues then drops the day, leaving 01.
-                    time = new TimeSpan((short)Convert.ToInt16(value), time.Minutes, time.Seconds);
+                    time = new TimeSpan(Convert.ToInt16(value), time.Minutes, time.Seconds);
                     KeepTimeAsPositiveValues();
                     OnPropertyChanged("Minutes");
                     OnPropertyChanged("Seconds");
@@ -728,7 +728,7 @@ namespace BriraTor.ReportGui
                 {
                     // Minutes over 59 carry into hours (hours 10, minutes 75 gives 11:15:00),
                     // which is why Hours is raised as well as Seconds.
-                    time = new TimeSpan(time.Hours, (short)Convert.ToInt16(value), time.Seconds);
+                    time = new TimeSpan(time.Hours, Convert.ToInt16(value), time.Seconds);
                     KeepTimeAsPositiveValues();
                     OnPropertyChanged("Seconds");
                     OnPropertyChanged("Hours");
@@ -751,7 +751,7 @@ namespace BriraTor.ReportGui
                 {
                     // Seconds carry the same way: 90 at 10:00:00 gives 10:01:30, changing Minutes
                     // and possibly Hours.
-                    time = new TimeSpan(time.Hours, time.Minutes, (short)Convert.ToInt16(value));
+                    time = new TimeSpan(time.Hours, time.Minutes, Convert.ToInt16(value));
                     KeepTimeAsPositiveValues();
                     OnPropertyChanged("Minutes");
                     OnPropertyChanged("Hours");

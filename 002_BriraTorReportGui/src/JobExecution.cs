@@ -95,7 +95,7 @@ public static class JobExecution
                     if ((string.IsNullOrWhiteSpace(DbCache.GlobalParams["reportEmailFromAddress"])) ||
                         (string.IsNullOrWhiteSpace(DbCache.GlobalParams["reportEmailSMTPServer"])))
                     {
-                        throw new ReportEngineException("JobExecution", "RunJob", 24013);
+                        throw new ReportEngineException("JobExecution", "RunJob", ReportEngineException.ERROR_NUM_SendMailSysParamsUndefined);
                     }
                     exportType = ReportExportType.email;
                     EmailExportParameters emailExportParameters = job.ExportParameters as EmailExportParameters;
@@ -103,7 +103,7 @@ public static class JobExecution
                     emailBodyText = emailExportParameters.EmailBodyText;
                     if (string.IsNullOrWhiteSpace(emailTo))
                     {
-                        throw new ReportEngineException("JobExecution", "RunJob", 24014);
+                        throw new ReportEngineException("JobExecution", "RunJob", ReportEngineException.ERROR_NUM_SendMailIncorrectRecipients);
                     }
                 }
                 fileName = fileName.Replace("/", ""); //crystal report's custom style name has '/' in the style name
@@ -193,7 +193,7 @@ public static class JobExecution
                         catch (Exception addE)
                         {
                             LogHandler.Log("JobExecution", "RunJob", "Send mail error [message, exception]", LogLevel.Error, new List<object>() { addE.Message, addE });
-                            throw new ReportEngineException("JobExecution", "RunJob", 24014);
+                            throw new ReportEngineException("JobExecution", "RunJob", ReportEngineException.ERROR_NUM_SendMailIncorrectRecipients);
                         }
                     }
 
@@ -224,7 +224,7 @@ public static class JobExecution
                     }
                     else
                     {
-                        throw new ReportEngineException("JobExecution", "RunJob", 24017, "File to send is missing!");
+                        throw new ReportEngineException("JobExecution", "RunJob", ReportEngineException.ERROR_NUM_SendMailOtherError, "File to send is missing!");
                     }
                     mail.Subject = sMailSubject;                    
                     mail.Body = sMailBody + Environment.NewLine + sMailBodyAdditionalInfo;
@@ -242,7 +242,7 @@ public static class JobExecution
                     catch (SmtpFailedRecipientsException mailFRException)
                     {
                         LogHandler.Log("JobExecution", "RunJob", "Send mail error [message, exception]", LogLevel.Error, new List<object>() { mailFRException.Message, mailFRException });
-                        throw new ReportEngineException("JobExecution", "RunJob", 24016);
+                        throw new ReportEngineException("JobExecution", "RunJob", ReportEngineException.ERROR_NUM_SendMailToAllFailed);
                     }
                     catch (SmtpException mailException)
                     {
@@ -251,17 +251,17 @@ public static class JobExecution
                         // 24015.
                         if (mailException.StatusCode == SmtpStatusCode.ExceededStorageAllocation)
                         {
-                            throw new ReportEngineException("JobExecution", "RunJob", 24019);
+                            throw new ReportEngineException("JobExecution", "RunJob", ReportEngineException.ERROR_NUM_SendMailFileTooLarge);
                         }
                         else
                         {
-                            throw new ReportEngineException("JobExecution", "RunJob", 24015);
+                            throw new ReportEngineException("JobExecution", "RunJob", ReportEngineException.ERROR_NUM_SendMailFailed);
                         }
                     }
                     catch (Exception e)
                     {
                         LogHandler.Log("JobExecution", "RunJob", "Send mail error [message, exception]", LogLevel.Error, new List<object>() { e.Message, e });
-                        throw new ReportEngineException("JobExecution", "RunJob", 24017);
+                        throw new ReportEngineException("JobExecution", "RunJob", ReportEngineException.ERROR_NUM_SendMailOtherError);
                     }
                     finally
                     {
@@ -294,7 +294,7 @@ public static class JobExecution
         {
             // Set only for the Crystal layout. It is closed whether the job succeeded or failed,
             // and close errors are swallowed so they do not replace the original exception.
-            if (reportCrystalWindow != default(CrystalWindow))
+            if (reportCrystalWindow != null)
             {
                 try
                 {

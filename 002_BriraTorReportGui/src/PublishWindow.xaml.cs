@@ -76,12 +76,12 @@ namespace BriraTor.ReportGui
              */
 
             int rowIndex = 0;
-            foreach (StandardReport tr in DbPort.DbCache.AllStdReports)
+            foreach (StandardReport sr in DbPort.DbCache.AllStdReports)
             {
                 dtStandard.Rows.Add();
-                dtStandard.Rows[rowIndex][0] = tr;
-                dtStandard.Rows[rowIndex][1] = tr.GuiName;
-                dtStandard.Rows[rowIndex][2] = StripFormat(tr.InfoText);
+                dtStandard.Rows[rowIndex][0] = sr;
+                dtStandard.Rows[rowIndex][1] = sr.GuiName;
+                dtStandard.Rows[rowIndex][2] = StripFormat(sr.InfoText);
 
                 // Area columns start at index 3, after object, GuiName and InfoText. This offset
                 // must match the loops in buttonOK_Click that read the ticks back.
@@ -91,7 +91,7 @@ namespace BriraTor.ReportGui
                     // An area is ticked when the item already lists an area with the same DbName.
                     // With three areas of which only the second is published, the row gets false,
                     // true, false in columns 3 to 5.
-                    if (tr.PublishedAreas.Find(o1 => o1.DbName == area.DbName) != null)
+                    if (sr.PublishedAreas.Find(o1 => o1.DbName == area.DbName) != null)
                     {
                         dtStandard.Rows[rowIndex][colIndex] = true;
                     }
@@ -458,8 +458,7 @@ namespace BriraTor.ReportGui
         /// </summary>
         private string StripFormat(string s)
         {
-            string r = s.Replace("<p>", "").Replace("</p>", Environment.NewLine + Environment.NewLine).Replace("<b>", "").Replace("</b>", "").Replace("<br/>", Environment.NewLine);
-            return r;
+            return s.Replace("<p>", "").Replace("</p>", Environment.NewLine + Environment.NewLine).Replace("<b>", "").Replace("</b>", "").Replace("<br/>", Environment.NewLine);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace BriraTor.ReportGui
         {
             string errorMessage;
 
-            int exitCode = 24000;
+            int exitCode = ReportException.ERROR_NUM_unCategorized;
 
             CGCommon.CGException ex = eventArgs.Exception as CGCommon.CGException;
 

@@ -206,10 +206,10 @@ namespace BriraTor.ReportGui.GuiControls
         public void ShowReport()
         {
             ReportParameters rpParam = new ReportParameters();
-            TimeUnit timeUnitX = (TimeUnit)cbTimeUnit.SelectedItem;
-            TimePeriod timePeriod = currentTimePeriod.MakeTimePeriod(timeUnitX);
+            TimeUnit timeUnit = (TimeUnit)cbTimeUnit.SelectedItem;
+            TimePeriod timePeriod = currentTimePeriod.MakeTimePeriod(timeUnit);
 
-            rpParam.TimeUnit = timeUnitX;
+            rpParam.TimeUnit = timeUnit;
             rpParam.TimePeriod = timePeriod;
             rpParam.Comment = tbComment.Text;
 
@@ -246,16 +246,16 @@ namespace BriraTor.ReportGui.GuiControls
                     // exception text as it is.
                     switch (ex.ErrorCode)
                     {
-                        case 24023:
+                        case ReportExcelException.ERROR_NUM_excelNotInstalled:
                             MessageBox.Show(BriraTor.CGCommon.CGException.Format(BriraTor.ReportGui.Properties.ReportLanguage.WSFILTER_EXCEL_NOT_INSTALLED_TEXT, ex.ErrorCode));
                             break;
-                        case 24024:
+                        case ReportExcelException.ERROR_NUM_excelDisplayError:
                             MessageBox.Show(BriraTor.ReportGui.Properties.ReportLanguage.WSFILTER_EXCEL_DISPLAY_ERROR + ex.Message);
                             break;
-                        case 24025:
+                        case ReportExcelException.ERROR_NUM_excelCreateOnDiskError:
                             MessageBox.Show(BriraTor.CGCommon.CGException.Format(BriraTor.ReportGui.Properties.ReportLanguage.WSFILTER_EXCEL_CREATE_ON_DISK_ERROR, ex.ErrorCode));
                             break;
-                        case 24026:
+                        case ReportExcelException.ERROR_NUM_excelNoDataToDisplay:
                             MessageBox.Show(BriraTor.CGCommon.CGException.Format(BriraTor.ReportGui.Properties.ReportLanguage.OPEN_REPORT_ReportHasNoRecords_TEXT, ex.ErrorCode));
                             break;
                         default:
@@ -269,10 +269,10 @@ namespace BriraTor.ReportGui.GuiControls
                     // message.
                     switch (ex.ErrorCode)
                     {
-                        case 24008:
+                        case LoginException.ERROR_NUM_verifyStatDatabaseOtherError:
                             MessageBox.Show(BriraTor.CGCommon.CGException.Format(BriraTor.ReportGui.Properties.ReportLanguage.LOGIN_STATDBOTHERERROR, ex.ErrorCode));
                             break;
-                        case 24022:
+                        case LoginException.ERROR_NUM_verifyStatDatabaseTooOld:
                             MessageBox.Show(BriraTor.CGCommon.CGException.Format(BriraTor.ReportGui.Properties.ReportLanguage.LOGIN_STATDBTOOOLD, ex.ErrorCode));
                             break;
                         default:
@@ -512,8 +512,8 @@ namespace BriraTor.ReportGui.GuiControls
             if (currentTimePeriod == null) return null;
             if (cbTimeUnit == null) return null;
 
-            TimeUnit timeUnitX = (TimeUnit)cbTimeUnit.SelectedItem;
-            TimePeriod timePeriod = currentTimePeriod.MakeTimePeriod(timeUnitX);
+            TimeUnit timeUnit = (TimeUnit)cbTimeUnit.SelectedItem;
+            TimePeriod timePeriod = currentTimePeriod.MakeTimePeriod(timeUnit);
             return timePeriod;
         }
 
@@ -628,12 +628,12 @@ namespace BriraTor.ReportGui.GuiControls
         /// </summary>
         private void UpdateFilterParams()
         {
-            TimeUnit timeUnitX = (TimeUnit)cbTimeUnit.SelectedItem;
+            TimeUnit timeUnit = (TimeUnit)cbTimeUnit.SelectedItem;
             foreach (FilterParam fp in currentAllFilterParams)
             {
                 if (fp.Term.TimeUnitRestriction != null)
                 {
-                    if (fp.Term.TimeUnitRestriction != timeUnitX)
+                    if (fp.Term.TimeUnitRestriction != timeUnit)
                     {
                         fp.IsEnabled = false;
                     }
@@ -916,8 +916,8 @@ namespace BriraTor.ReportGui.GuiControls
             if (filterToAdd != null) srcFilters.Add(filterToAdd as NamedFilter);
             // The placeholder entry shows a "no filters exist" text only when there are no stored
             // filters. Otherwise its text is empty.
-            string fli = srcFilters.Count > 0 ? "" : BriraTor.ReportGui.Properties.ReportLanguage.WSFILTER_NO_FILTERS_EXIST_TEXT;
-            flItems.Add(new FilterListItem(op, null, true , fli));
+            string headerText = srcFilters.Count > 0 ? "" : BriraTor.ReportGui.Properties.ReportLanguage.WSFILTER_NO_FILTERS_EXIST_TEXT;
+            flItems.Add(new FilterListItem(op, null, true , headerText));
             foreach (NamedFilter nf in srcFilters)
             {
                 // Each entry holds a clone of the report's filter, not the filter itself.
@@ -1049,19 +1049,19 @@ namespace BriraTor.ReportGui.GuiControls
             // selection is restored.
             if (e.RemovedItems.Count == 1)
             {
-                FilterListItem fli2 = e.RemovedItems[0] as FilterListItem;
-                if (fli2.IsChanged)
+                FilterListItem removedItem = e.RemovedItems[0] as FilterListItem;
+                if (removedItem.IsChanged)
                 {
                     if (!SkipUnsavedChanges())
                     {   // Backdate selection
                         skipNextFilterSelectionChangedEvent = true;
-                        cbFilters.SelectedItem = fli2;
+                        cbFilters.SelectedItem = removedItem;
                         return;
                     }
                 }
                 // The entry being left loses its changed mark. Choosing the placeholder also
                 // clears all parameter values.
-                ResetFilterListItem(fli2);
+                ResetFilterListItem(removedItem);
                 if (fli.Filter == null)
                 {
                     ResetFilter();
@@ -1252,8 +1252,8 @@ namespace BriraTor.ReportGui.GuiControls
 
         private void SetupTimePeriod()
         {
-            TimeUnit timeUnitX = (TimeUnit)cbTimeUnit.SelectedItem;
-            currentTimePeriod = new TimePeriodControl(txtTimePeriod, cbTimePeriod, tbTimePeriod, timeUnitX);
+            TimeUnit timeUnit = (TimeUnit)cbTimeUnit.SelectedItem;
+            currentTimePeriod = new TimePeriodControl(txtTimePeriod, cbTimePeriod, tbTimePeriod, timeUnit);
             SetupTimePeriodDefaultData();
         }
 
@@ -1285,9 +1285,9 @@ namespace BriraTor.ReportGui.GuiControls
         {
             if (cbTimeUnit.SelectedItem == null) return;
 
-            TimeUnit timeUnitX = (TimeUnit)cbTimeUnit.SelectedItem;
+            TimeUnit timeUnit = (TimeUnit)cbTimeUnit.SelectedItem;
             // The previous period text is reused only when the time unit is unchanged.
-            if (timeUnitX == lastTimeUnit)
+            if (timeUnit == lastTimeUnit)
             {
                 tbTimePeriod.Text = lastTimePeriodDate;
 
@@ -1297,7 +1297,7 @@ namespace BriraTor.ReportGui.GuiControls
                 tbTimePeriod.Text = "";
             }
             // The Current unit always uses "now". Other units reuse the last period type.
-            if (timeUnitX == DatabaseCache.TimeUnits.Current) currentTimePeriod.SelectByType(GuiTools.TimePeriodType.now);
+            if (timeUnit == DatabaseCache.TimeUnits.Current) currentTimePeriod.SelectByType(GuiTools.TimePeriodType.now);
             else currentTimePeriod.SelectByType(lastTimePeriodType);
             UpdateTimePeriod();
         }
@@ -1310,8 +1310,8 @@ namespace BriraTor.ReportGui.GuiControls
 
         private bool EditTimePeriod()
         {
-            TimeUnit timeUnitX = (TimeUnit)cbTimeUnit.SelectedItem;
-            ReportCalendar customCalendar = new ReportCalendar(timeUnitX, mainWindow as Window);
+            TimeUnit timeUnit = (TimeUnit)cbTimeUnit.SelectedItem;
+            ReportCalendar customCalendar = new ReportCalendar(timeUnit, mainWindow);
             customCalendar.ShowDialog();
             // An empty result leaves the period unchanged.
             if (customCalendar.TimePeriod != "")
@@ -1331,8 +1331,8 @@ namespace BriraTor.ReportGui.GuiControls
             if (IsValidTimePeriod())
             {
                 currentTimePeriodIsValid = true;
-                TimeUnit timeUnitX = (TimeUnit)cbTimeUnit.SelectedItem;
-                TimePeriod timePeriod = currentTimePeriod.MakeTimePeriod(timeUnitX);
+                TimeUnit timeUnit = (TimeUnit)cbTimeUnit.SelectedItem;
+                TimePeriod timePeriod = currentTimePeriod.MakeTimePeriod(timeUnit);
                 // The text of an absolute period is rewritten in its normalised form. This raises
                 // TextChanged, which calls back into this method.
                 if (timePeriod is AbsoluteTimePeriod)
@@ -1446,8 +1446,8 @@ namespace BriraTor.ReportGui.GuiControls
 
             UpdateFilterParams();
 
-            TimeUnit timeUnitX = (TimeUnit)cbTimeUnit.SelectedItem;
-            if (timeUnitX == DatabaseCache.TimeUnits.Current)
+            TimeUnit timeUnit = (TimeUnit)cbTimeUnit.SelectedItem;
+            if (timeUnit == DatabaseCache.TimeUnits.Current)
             {
                 currentTimePeriod.DisableControl();
                 isValidTimePeriod = true;
@@ -1657,8 +1657,8 @@ namespace BriraTor.ReportGui.GuiControls
             // A fixed 28 px margin is taken off, plus the scrollbar width when it is shown. The
             // width never drops below 20. For example, 300 px wide with a 17 px scrollbar gives
             // 255.
-            int LC = 28;
-            double w = (this.RenderSize.Width - LC);
+            int horizontalSpace = 28;
+            double w = (this.RenderSize.Width - horizontalSpace);
             if (scrollViewer.ComputedVerticalScrollBarVisibility == Visibility.Visible)
                 w -= SystemParameters.VerticalScrollBarWidth;
             w = (w < 20) ? 20 : w;
@@ -1764,7 +1764,7 @@ namespace BriraTor.ReportGui.GuiControls
         {
             // Enter moves focus to the next control, which commits the period, and is then
             // consumed.
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 TraversalRequest tRequest = new TraversalRequest(FocusNavigationDirection.Next);
                 UIElement keyboardFocus = Keyboard.FocusedElement as UIElement;

@@ -187,7 +187,7 @@ namespace BriraTor.ReportGui.GuiControls {
                 }
                 imgLayoutType.Source = Images.Image093_Columns;
 				
-                tbLayoutName.Text = (report as TailoredReport).Layout.GuiName;
+                tbLayoutName.Text = tailoredReport.Layout.GuiName;
 
                 if(tailoredReport.TimeUnit == DatabaseCache.TimeUnits.Day) {
                     imgDay.Visibility = Visibility.Visible;

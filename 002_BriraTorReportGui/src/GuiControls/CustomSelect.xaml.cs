@@ -436,15 +436,14 @@ namespace BriraTor.ReportGui.GuiControls
             // tailored report is selected
             else if (selected != null && selected.IsTailoredReport())
             {
-                // True when the tailored report is personal (Global is false).
-                bool isGlobal = !selected.GetTailoredReport().Global;
+                bool isPersonal = !selected.GetTailoredReport().Global;
                 bool isBuiltin = selected.GetTailoredReport().Builtin;
                 bool hasStatReportRights = DbCache.AccessFunctions.HasAccessFunction(
                     AccessRight.own,
                     "statReport");
 
                 // no delete/modify rights
-                if (((!isGlobal) && (!hasStatReportRights)) || isBuiltin)
+                if (((!isPersonal) && (!hasStatReportRights)) || isBuiltin)
                 {
                     btnDeleteReport.IsEnabled = false;
                     btnModifyReport.IsEnabled = false;
@@ -651,8 +650,8 @@ namespace BriraTor.ReportGui.GuiControls
             }
             catch (StoredProcedureException spEx)
             {
-                string title = string.Format(ReportLanguage.ERROR_DELETING_REPORT_FMT, StoredProcedureReturnStatusText.MapToText(spEx));
-                MessageBox.Show(title, "", MessageBoxButton.OK, MessageBoxImage.Error);
+                string msg = string.Format(ReportLanguage.ERROR_DELETING_REPORT_FMT, StoredProcedureReturnStatusText.MapToText(spEx));
+                MessageBox.Show(msg, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -74,11 +74,9 @@ namespace BriraTor.ReportGui.GuiControls
 			btnOk.IsEnabled = false;
 			
 			
-			Encoding iso8859_1_encoding = Encoding.GetEncoding(28591);
-
 			byte[] presentPwdAsForeignLatin1 = iso8859_1_encoding.GetBytes(pbPresentPassword.Password);
 
-			byte[] ascii_pwd = iso8859_1_encoding.GetBytes(pbPassword.Password);
+			byte[] newPwdAsLatin1 = iso8859_1_encoding.GetBytes(pbPassword.Password);
 
 
 			// Both passwords are encrypted with the server's public key held by the current user,
@@ -86,7 +84,7 @@ namespace BriraTor.ReportGui.GuiControls
 			RSACrypto cryptoRsa = new RSACrypto(ReportUser.CurrentUser.publicKey);
 
 			string encryptedCurrentPw = cryptoRsa.Encrypt(presentPwdAsForeignLatin1);
-			string encryptedPw = cryptoRsa.Encrypt(ascii_pwd);
+			string encryptedPw = cryptoRsa.Encrypt(newPwdAsLatin1);
 			
 			ChangePasswordReq m = new ChangePasswordReq(encryptedCurrentPw, encryptedPw);
 			
@@ -161,25 +159,25 @@ namespace BriraTor.ReportGui.GuiControls
 			// Clears any earlier server error whenever the user edits a field.
 			SetStatus("", true);
 
-			string current = pbPassword.Password;
+			string newPwd = pbPassword.Password;
 			string repeated = pbRepeatPassword.Password;
 
-			byte[] currentAsUtf8 = this.iso8859_1_encoding.GetBytes(current);
-			byte[] repeatedAsUtf8 = this.iso8859_1_encoding.GetBytes(repeated);
+			byte[] newPwdAsLatin1 = this.iso8859_1_encoding.GetBytes(newPwd);
+			byte[] repeatedAsLatin1 = this.iso8859_1_encoding.GetBytes(repeated);
 
-			string currStr = this.iso8859_1_encoding.GetString(currentAsUtf8);
-			string repeatedStr = this.iso8859_1_encoding.GetString(repeatedAsUtf8);
+			string newPwdStr = this.iso8859_1_encoding.GetString(newPwdAsLatin1);
+			string repeatedStr = this.iso8859_1_encoding.GetString(repeatedAsLatin1);
 
 
 			// A character outside ISO-8859-1 encodes as '?', so the decoded string differs; e.g.
 			// "pa€" becomes "pa?" and is rejected.
-			if (current != currStr || repeated != repeatedStr)
+			if (newPwd != newPwdStr || repeated != repeatedStr)
 			{
 				SetStatus(ReportLanguage.CHANGEPWD_INVALIDCHARS_TEXT);
 				newPwdValid = false;
 			}
 			else
-			if (current != repeated || pbPresentPassword.Password == current)
+			if (newPwd != repeated || pbPresentPassword.Password == newPwd)
 			{
 				newPwdValid = false;
 			}

@@ -677,7 +677,7 @@ namespace BriraTor.ReportGui.GuiControls
 
             // GetScreen is an extension method. Screen comes from Windows Forms, and its work area
             // accounts for the taskbar.
-            Screen scr = ((Window)this.Owner).GetScreen();
+            Screen scr = this.Owner.GetScreen();
             int screenWidth = scr.WorkingArea.Width;
             int screenHeight = scr.WorkingArea.Height;
             int screenLeft = scr.WorkingArea.X;

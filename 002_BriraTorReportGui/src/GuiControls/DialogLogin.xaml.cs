@@ -53,7 +53,7 @@ namespace BriraTor.ReportGui.GuiControls
                 if (this.connection == null)
                 {
                     this.SetStatus(CGException.Format(String.Format(ReportGui.Properties.ReportLanguage.LOGIN_SUPPLIEDCONNECTIONNOTFOUND_FMT
-                        , ReportCommandLine.ConnectionAddress), 14001), true);
+                        , ReportCommandLine.ConnectionAddress), LoginException.ERROR_NUM_suppliedConnectionNotFound), true);
                     this.connection = CGRegistry.Connections.DefaultConnection;
                 }
             }
@@ -142,12 +142,12 @@ namespace BriraTor.ReportGui.GuiControls
 
                 switch (loginHint.ErrorCode)
                 {
-                    case 24009:
+                    case LoginException.ERROR_NUM_licensesExceededAllowed:
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_LICENSESEXCEEDEALLOWED_TEXT, loginHint.ErrorCode), true);
                         this.verifyHintMessage = true;
                         this.btnOk.IsEnabled = true;
                         break;
-                    case 24012:
+                    case LoginException.ERROR_NUM_pwdSoonToBeExpired:
                         // A 24012 hint is expected to be a PasswordLoginHint carrying
                         // PwdValidDays.
                         PasswordLoginHint pwdLoginHint = loginHint as PasswordLoginHint;
@@ -155,7 +155,7 @@ namespace BriraTor.ReportGui.GuiControls
                         this.verifyHintMessage = true;
                         this.btnOk.IsEnabled = true;
                         break;
-                    case 24027:
+                    case LoginException.ERROR_NUM_passwordExpired:
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_PWDEXPIRED_TEXT, loginHint.ErrorCode), true);
                         // The main window reads this flag after the dialog closes; the login
                         // itself has succeeded.
@@ -180,18 +180,18 @@ namespace BriraTor.ReportGui.GuiControls
 
                 switch (ex.ErrorCode)
                 {
-                    case 12019:
+                    case LoginException.ERROR_NUM_passwordNotAccepted:
                         btnOk.IsEnabled = true;
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_INVALID_CREDENTIALS_TEXT, ex.ErrorCode), true);
                         break;
-                    case 14019:
+                    case LoginException.ERROR_NUM_noConnectionEndPoints:
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_NOCONNECTIONENDPOINTS_TEXT, ex.ErrorCode), true);
                         break;
-                    case 14002:
+                    case LoginException.ERROR_NUM_connectionRefused:
                         btnOk.IsEnabled = true;
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_CONNECTIONPOINTSBUSY_TEXT, ex.ErrorCode), true);
                         break;
-                    case 14003:
+                    case LoginException.ERROR_NUM_failedToConnectToAgentServer:
                         // This message is built from four lines plus the code in brackets, instead
                         // of going through CGException.Format like the others.
                         SetStatus(ReportGui.Properties.ReportLanguage.LOGIN_FAILEDTOCONNECT_TEXT_1
@@ -201,7 +201,7 @@ namespace BriraTor.ReportGui.GuiControls
                                    + Environment.NewLine + String.Format("[{0}]", ex.ErrorCode)
                             , true);
                         break;
-                    case 24011:
+                    case LoginException.ERROR_NUM_noDefaultConnection:
                         // With no default connection the saved connection names are listed so the
                         // user can pick one; OK stays disabled until a selection is made.
                         if (Registry.CGRegistry.Connections.AllConnections.Count > 0)
@@ -218,41 +218,41 @@ namespace BriraTor.ReportGui.GuiControls
                         {
                             // The message carries code 14000 and not the caught one, since no
                             // connection exists to choose from.
-                            SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_NOCONNECTIONS_TEXT, 14000), true);
+                            SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_NOCONNECTIONS_TEXT, LoginException.ERROR_NUM_noConnections), true);
                         }
                         break;
-                    case 14027:
+                    case LoginException.ERROR_NUM_maxConcurrentConn:
                         btnOk.IsEnabled = true;
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_TOOMANYCLIENTS_TEXT, ex.ErrorCode), true);
                         break;
-                    case 24010:
+                    case LoginException.ERROR_NUM_licensesExceededDenied:
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_LICENSESEXCEEDEDDENIED_TEXT, ex.ErrorCode), true);
                         break;
-                    case 14028:
+                    case LoginException.ERROR_NUM_protocolVersionNotSupported:
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_PROTOCOLVERSIONNOTSUPPORTED_TEXT, ex.ErrorCode), true);
                         break;
-                    case 14029:
+                    case LoginException.ERROR_NUM_unknownClient:
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_UNKNOWNCLIENTTYPE_TEXT, ex.ErrorCode), true);
                         break;
-                    case 14026:
+                    case LoginException.ERROR_NUM_accountLocked:
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_ACCOUNTLOCKED_TEXT, ex.ErrorCode), true);
                         break;
-                    case 24001:
+                    case LoginException.ERROR_NUM_statAccessFunctionsMissing:
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_ACCESSFUNCTIONSMISSING_TEXT, ex.ErrorCode), true);
                         break;
-                    case 24002:
+                    case LoginException.ERROR_NUM_noAreaAccess:
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_ACCESSAREASMISSING_TEXT, ex.ErrorCode), true);
                         break;
-                    case 24006:
+                    case LoginException.ERROR_NUM_verifyStatDatabaseUserNotFound:
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_STATDBUSERNOTFOUND_TEXT, ex.ErrorCode), true);
                         break;
-                    case 24007:
+                    case LoginException.ERROR_NUM_verifyStatDatabaseServiceMode:
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_STATDBSERVICEMODE_TEXT, ex.ErrorCode), true);
                         break;
-                    case 24008:
+                    case LoginException.ERROR_NUM_verifyStatDatabaseOtherError:
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_STATDBOTHERERROR, ex.ErrorCode), true);
                         break;
-                    case 24022:
+                    case LoginException.ERROR_NUM_verifyStatDatabaseTooOld:
                         SetStatus(CGException.Format(ReportGui.Properties.ReportLanguage.LOGIN_STATDBTOOOLD, ex.ErrorCode), true);
                         break;
                     default:

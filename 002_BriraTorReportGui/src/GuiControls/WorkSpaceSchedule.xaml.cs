@@ -437,11 +437,11 @@ namespace BriraTor.ReportGui.GuiControls
             ReportJob tempJob = null;
             if (currentJob != null)
             {
-                foreach (ReportJob obj in reportJobs)
+                foreach (ReportJob job in reportJobs)
                 {
-                   if (obj.Id == currentJob.Id)
+                   if (job.Id == currentJob.Id)
                     {
-                        tempJob = obj;
+                        tempJob = job;
                         break;
                     }
                 }
@@ -1412,7 +1412,7 @@ namespace BriraTor.ReportGui.GuiControls
                                                         tpStartTimeInDay.SelectedTime, 
                                                         stopTimeInDay, 
                                                         day, 
-                                                        (int) dayRepetition);
+                                                        dayRepetition);
 
             }
 
@@ -1739,11 +1739,11 @@ namespace BriraTor.ReportGui.GuiControls
             if (editInProgress)
             {
                 // Adjust LastDate
-                DateTime tmp = CGDateTime.GuiShortDateToDateTime(lbLastDate.Content.ToString());
-                DateTime tmp2 = CGDateTime.GuiShortDateToDateTime(lbFirstDate.Content.ToString());
+                DateTime lastDate = CGDateTime.GuiShortDateToDateTime(lbLastDate.Content.ToString());
+                DateTime firstDate = CGDateTime.GuiShortDateToDateTime(lbFirstDate.Content.ToString());
                 // The last date is kept on or after the first date. For example, first 2024-05-10
                 // and last 2024-05-01 becomes last 2024-05-10.
-                if (tmp < tmp2)
+                if (lastDate < firstDate)
                 {
                     lbLastDate.Content = lbFirstDate.Content;
                 }
@@ -1953,9 +1953,9 @@ namespace BriraTor.ReportGui.GuiControls
                 // Adjust LastDate
                 if (cbLastDate.IsChecked == true)
                 {
-                    DateTime tmp = CGDateTime.GuiShortDateToDateTime(lbLastDate.Content.ToString());
-                    DateTime tmp2 = CGDateTime.GuiShortDateToDateTime(lbFirstDate.Content.ToString());
-                    if (tmp < tmp2)
+                    DateTime lastDate = CGDateTime.GuiShortDateToDateTime(lbLastDate.Content.ToString());
+                    DateTime firstDate = CGDateTime.GuiShortDateToDateTime(lbFirstDate.Content.ToString());
+                    if (lastDate < firstDate)
                     {
                         lbLastDate.Content = lbFirstDate.Content;
                     }
@@ -2002,10 +2002,10 @@ namespace BriraTor.ReportGui.GuiControls
                 lbLastDate.Content = CGDateTime.DbShortDateToGuiShortDate(dlg.TimePeriod);
 
                 // Adjust FirstDate
-                DateTime tmp = CGDateTime.GuiShortDateToDateTime(lbLastDate.Content.ToString());
-                DateTime tmp2 = CGDateTime.GuiShortDateToDateTime(lbFirstDate.Content.ToString());
+                DateTime lastDate = CGDateTime.GuiShortDateToDateTime(lbLastDate.Content.ToString());
+                DateTime firstDate = CGDateTime.GuiShortDateToDateTime(lbFirstDate.Content.ToString());
                 // Moving the last date before the first date pulls the first date back to match.
-                if (tmp < tmp2)
+                if (lastDate < firstDate)
                 {
                     lbFirstDate.Content = lbLastDate.Content;
                 }

@@ -392,7 +392,7 @@ namespace BriraTor.ReportGui.GuiControls
 
         private void UpdateGroupByButtons()
         {
-            ObservableCollection<Term> mFollCollForm = listBoxGroupBy.ItemsSource as ObservableCollection<Term>;
+            ObservableCollection<Term> mFollCollGroup = listBoxGroupBy.ItemsSource as ObservableCollection<Term>;
 
             // With no selection, Remove, Up and Down are all disabled.
             if (listBoxGroupBy.SelectedItem == null)
@@ -405,17 +405,17 @@ namespace BriraTor.ReportGui.GuiControls
 
             // Up and Down follow the position of the selection. For example, with 2 terms, index 0
             // allows Down only and index 1 allows Up only.
-            if (listBoxGroupBy.SelectedIndex == 0 && mFollCollForm.Count() == 1)
+            if (listBoxGroupBy.SelectedIndex == 0 && mFollCollGroup.Count() == 1)
             {
                 buttonGroupByTermUp.IsEnabled = false;
                 buttonGroupByTermDown.IsEnabled = false;
             }
-            else if (listBoxGroupBy.SelectedIndex == 0 && mFollCollForm.Count() > 1)
+            else if (listBoxGroupBy.SelectedIndex == 0 && mFollCollGroup.Count() > 1)
             {
                 buttonGroupByTermUp.IsEnabled = false;
                 buttonGroupByTermDown.IsEnabled = true;
             }
-            else if (listBoxGroupBy.SelectedIndex == mFollCollForm.Count() - 1)
+            else if (listBoxGroupBy.SelectedIndex == mFollCollGroup.Count() - 1)
             {
                 buttonGroupByTermUp.IsEnabled = true;
                 buttonGroupByTermDown.IsEnabled = false;
@@ -425,7 +425,7 @@ namespace BriraTor.ReportGui.GuiControls
                 buttonGroupByTermUp.IsEnabled = true;
                 buttonGroupByTermDown.IsEnabled = true;
             }
-            if (mFollCollForm.Count() < 1)
+            if (mFollCollGroup.Count() < 1)
             {
                 buttonGroupByTermRemove.IsEnabled = false;
             }
